@@ -1,0 +1,14 @@
+using System.Windows.Forms;
+using System.Windows.Forms.Design;
+
+namespace Atom.Core.Editors
+{
+    public class CsvFileEditor : FileNameEditor
+    {
+        protected override void InitializeDialog(OpenFileDialog openFileDialog)
+        {
+            openFileDialog.CheckFileExists = false;
+            openFileDialog.Filter = Atom.Core.FileFilter.CsvFilter;
+        }
+    }
+}

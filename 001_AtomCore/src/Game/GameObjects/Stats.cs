@@ -1,0 +1,10 @@
+namespace Atom.Core.Game.GameObjects
+{
+    public class Stats
+    {
+        public Stats()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+using Atom.Core.IModels;
+using Newtonsoft.Json;
+
+namespace Atom.Core.Models
+{
+    public class AtomConfiguration
+    {
+        /// <summary>
+        /// Gets or sets the secret key.
+        /// </summary>
+        public string SecretKey { get; set; }
+
+        /// <summary>
+        /// Gets or sets the base URL.
+        /// </summary>
+        public Uri BaseUrl { get; set; }
+        
+        private bool EnableWhitelisting { get; set; }
+
+        /// <summary>
+        /// Gets or sets the name of the VPN interface.
+        /// </summary>
+        public string VpnInterfaceName { get; set; }
+
+        /// <summary>
+        /// Only the secret key is set here; BaseUrl and VpnInterfaceName stay null until assigned.
+        /// </summary>
+        public AtomConfiguration(string secretKey)
+        {
+            SecretKey = secretKey;
+        }
+    }
+}

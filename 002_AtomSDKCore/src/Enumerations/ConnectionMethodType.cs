@@ -1,0 +1,10 @@
+namespace Atom.SDK.Core.Enumerations
+{
+    enum ConnectionMethodType
+    {
+        Manual,
+        PSK,
+        Params,
+        SmartConnect
+    }
+}

@@ -1,0 +1,7 @@
+namespace Atom.SDK.Core.Enumerations
+{
+    enum PhoneBookType
+    {
+        User, AllUsers
+    }
+}

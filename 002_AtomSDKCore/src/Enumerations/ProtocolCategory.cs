@@ -1,0 +1,7 @@
+namespace Atom.SDK.Core.Enumerations
+{
+    enum ProtocolCategory
+    {
+        RAS, OPENVPN, STEALTH
+    }
+}

@@ -1,0 +1,42 @@
+using System;
+using System.Text;
+using System.Net;
+using Newtonsoft.Json;
+
+
+namespace Atom.SDK.Core.Models
+{
+    internal class WebClientWithTimeOut : WebClient
+    {
+        public int Timeout { get; set; }
+        private WebRequest Request { get; set; }
+        public WebClientWithTimeOut(int timeout, Encoding encoding = null) { this.Timeout = timeout; }
+        protected override WebRequest GetWebRequest(System.Uri address)
+        {
+            this.Request = base.GetWebRequest(address);
+            this.Request.Timeout = this.Timeout;
+            
+            return this.Request;
+        }
+        public int GetStatusCode(ref int Status)
+        {
+            try
+            {
+
+                this.OpenRead(Downloader.FailbackAPI);
+                return 200;
+            }
+            catch (WebException ex)
+            {
+                return GetStatusCodeFromException(ex, ref Status);
+            }
+            
+            
+        }
+        private int GetStatusCodeFromException(WebException o, ref int x)
+        {
+            var resp = (HttpWebResponse)o.Response;
+            return (int)resp.StatusCode;
+        }
+    }
+}
