@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Linq;
+
 namespace Atom.Core;
 /// <summary>
 /// Class allowing to dispatch some amount of datas balanced in some group based on some expected load

@@ -1,4 +1,3 @@
-using Atom.Core.Db;
 using Atom.Core.IModels;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Atom.Core.IModels;
-using Atom.Core.Models.Validator;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 

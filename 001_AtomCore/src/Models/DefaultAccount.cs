@@ -1,7 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Atom.Core.IModels;
-using Atom.Core.Models.Validator;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 

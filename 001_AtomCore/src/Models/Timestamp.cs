@@ -3,7 +3,6 @@ namespace Atom.Core.Models
     using System.ComponentModel.DataAnnotations;
     using System.ComponentModel.DataAnnotations.Schema;
     using IModels;
-    using Utilities;
 
     [Table("Timestamps")]
     public class Timestamp : ITable

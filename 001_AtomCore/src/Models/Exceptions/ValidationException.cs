@@ -1,7 +1,6 @@
 namespace Atom.Core.Models.Exceptions
 {
     using System;
-    using Utilities;
 
     public class ValidationException : Exception
     {

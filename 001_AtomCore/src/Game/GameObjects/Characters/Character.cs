@@ -1,6 +1,5 @@
 using Atom.Core.Extensions;
 using Atom.Core.Mathematics;
-using Atom.Core.Game.Skills;
 
 namespace Atom.Core.Game.GameObjects.Characters
 {
