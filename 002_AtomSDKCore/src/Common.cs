@@ -1,7 +1,6 @@
 using Atom.Core;
 using Atom.Core.Exceptions;
 using Atom.Core.Models;
-using Atom.SDK.Core.Connection;
 using Atom.SDK.Core.Enumerations;
 using Atom.SDK.Core.Helpers;
 using Atom.SDK.Core.Models;

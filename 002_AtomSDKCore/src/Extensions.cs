@@ -4,6 +4,7 @@ using Atom.Core.IModels;
 using Atom.Core.Models;
 using Atom.SDK.Core.Enumerations;
 using Atom.SDK.Core.Helpers;
+using HelperMethods = Atom.SDK.Core.Helpers.HelperMethods;
 using Atom.SDK.Core.Models;
 using System;
 using System.Collections.Generic;

@@ -166,6 +166,14 @@ namespace Atom.Core.Helpers
         #endregion
 
         /// <summary>
+        /// The slug of a server reply as the protocol inventory keys it: without surrounding blanks.
+        /// </summary>
+        internal static string TransformProtocolSlug(string protocolSlug)
+        {
+            return protocolSlug?.Trim();
+        }
+
+        /// <summary>
         /// Converts a dictionary to querystring appended url string.
         /// </summary>
         /// <typeparam name="TKey"></typeparam>

@@ -8,7 +8,7 @@ using Newtonsoft.Json.Converters;
 namespace Atom.Core.Models
 {
     [Table("DataCenters")]
-    public class DataCenter : ITable
+    public class DataCenter : ITable, Pingable
     {
         [JsonIgnore]
         public bool IsActive { get; set; }
@@ -41,6 +41,8 @@ namespace Atom.Core.Models
         /// </summary>
         [JsonIgnore]
         internal long Latency { get; set; }
+
+        long Pingable.Latency => Latency;
 
         [JsonIgnore]
         public virtual ICollection<CustomAttributeValue> CustomAttributes { get; set; }

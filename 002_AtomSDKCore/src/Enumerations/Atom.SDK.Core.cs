@@ -56,9 +56,10 @@ namespace Atom.SDK.Core.Enumerations
 
     public enum VPNStatus
     {
-        CONNECTED = 0,
-        CONNECTING = 1,
-        DISCONNECTED = 2
+        Connected = 0,
+        Connecting = 1,
+        Disconnected = 2,
+        Disconnecting = 3
     }
 }
 

@@ -1,6 +1,7 @@
 using Atom.Core.Enums;
 using Atom.Core.Exceptions;
 using Atom.Core.Models;
+using Atom.Core.Models.Exceptions;
 using Atom.SDK.Core.Enumerations;
 using Atom.SDK.Core.Exceptions;
 using Atom.SDK.Core.Helpers;

@@ -4,6 +4,11 @@ namespace Atom.Core.Models.Exceptions
 
     public class ValidationException : Exception
     {
+        public ValidationException(int errorCode, string message) : base(message)
+        {
+            ErrorCode = errorCode;
+        }
+
         #region Public Properties
         /// <summary>
         /// Defaults to zero when not set; set it when raising the exception.
