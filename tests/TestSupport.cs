@@ -9,13 +9,15 @@ namespace Atom.Tests
     {
         internal static Process Start(Type entryType, string workingDirectory = null, Action<ProcessStartInfo> setup = null)
         {
-            var info = new ProcessStartInfo("mono", "\"" + entryType.Assembly.Location + "\"")
+            // The test host may shadow-copy an assembly alone; the build output holds it with its dependencies.
+            var program = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.GetFileName(entryType.Assembly.Location));
+            var info = new ProcessStartInfo("mono", "\"" + program + "\"")
             {
                 UseShellExecute = false,
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
-                WorkingDirectory = workingDirectory ?? Path.GetDirectoryName(entryType.Assembly.Location),
+                WorkingDirectory = workingDirectory ?? AppDomain.CurrentDomain.BaseDirectory,
             };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             setup?.Invoke(info);

@@ -146,6 +146,9 @@ namespace Atom.SDK.Core
         internal static string Utility_ReadFileName { get { return "PingInfoHostAddressesWithLatencies.txt"; } }
         internal static string OvpnAdapterName { get { return "tap-windows adapter v9"; } }
         internal static string AtomInstallationLog { get { return "AtomInstallationLog.txt"; } }
+        internal static string HOST_FINISHER_CS_FILE_NAME { get { return "HostFinisher.bat"; } }
+        internal static string ACTUAL_DESKTOP_ICON_PATH { get { return System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDesktopDirectory); } }
+        internal static string ACTUAL_START_MENU_ICON_PATH { get { return System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonPrograms); } }
         /// <summary>
         /// Decrypted again on every read; nothing is cached.
         /// </summary>
