@@ -30,5 +30,25 @@ namespace Atom.Core.Models
         {
             SecretKey = secretKey;
         }
+
+        /// <summary>
+        /// A white-labelled configuration: the names of the Windows service, the VPN adapter and the
+        /// application that the SDK uses in place of its own.
+        /// </summary>
+        public AtomConfiguration(string secretKey, string serviceName, string vpnInterfaceName, string applicationName) : this(secretKey)
+        {
+            ServiceName = serviceName;
+            VpnInterfaceName = vpnInterfaceName;
+            ApplicationName = applicationName;
+        }
+
+        public string ServiceName { get; set; }
+
+        public string ApplicationName { get; set; }
+
+        /// <summary>
+        /// Whether the SDK keeps the details of the last connection for the next start.
+        /// </summary>
+        public bool PersistVPNDetails { get; set; }
     }
 }

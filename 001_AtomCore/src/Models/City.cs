@@ -1,6 +1,7 @@
 using Atom.Core.IModels;
 using Newtonsoft.Json;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
@@ -58,6 +59,12 @@ namespace Atom.Core.Models
         /// </summary>
         [JsonProperty(PropertyName = "protocols", NullValueHandling = NullValueHandling.Ignore)]
         public virtual ICollection<Protocol> Protocols { get; set; }
+
+        /// <summary>
+        /// The first of its protocols; null leaves the choice to the SDK.
+        /// </summary>
+        [JsonIgnore]
+        public Protocol RecommendedProtocol => Protocols?.FirstOrDefault();
 
         /// <summary>
         /// Gets or sets the groups associated with a city.

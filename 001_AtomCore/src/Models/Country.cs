@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Atom.Core.IModels;
@@ -62,6 +63,12 @@ namespace Atom.Core.Models
 
         [JsonProperty("protocols")]
         public ICollection<Protocol> Protocols { get; set; }
+
+        /// <summary>
+        /// The first of its protocols; null leaves the choice to the SDK.
+        /// </summary>
+        [JsonIgnore]
+        public Protocol RecommendedProtocol => Protocols?.FirstOrDefault();
 
         [JsonProperty("data_centers")]
         internal virtual ICollection<DataCenter> DataCenters { get; set; }

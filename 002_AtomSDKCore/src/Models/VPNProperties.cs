@@ -3,6 +3,7 @@ using Atom.Core.Exceptions;
 using Atom.Core.Models;
 using Atom.Core.Models.Exceptions;
 using Atom.SDK.Core.Enumerations;
+using Atom.SDK.Core.Enumerations.AtomShield;
 using Atom.SDK.Core.Exceptions;
 using Atom.SDK.Core.Helpers;
 using Newtonsoft.Json;
@@ -105,6 +106,15 @@ namespace Atom.SDK.Core.Models
         public bool DoCheckInternetConnectivity { get; set; } = true;
 
         public bool EnableProtocolSwitch { get; set; } = true;
+
+        public List<AtomShieldFeatureType> AtomShieldFeatures { get; set; }
+
+        /// <summary>
+        /// Whether a failed dial moves on to another server.
+        /// </summary>
+        public bool UseFailover { get; set; }
+
+        public bool UseTunnelAdapterForOpenVPNDialing { get; set; }
 
         internal VPNProperties()
         {
