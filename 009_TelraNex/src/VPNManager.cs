@@ -292,14 +292,12 @@ public class VPNManager
 
             atomManagerInstance.Credentials = new Credentials(" ", " ");
 
-            DedicatedVPSModel dedicatedIp =
-                new DedicatedVPSModel(
+            VPNProperties vpnProperties =
+                new VPNProperties(
                     hostname,
                     new Protocol() { ProtocolSlug = "WireGuard" },
                     config
                 );
-
-            VPNProperties vpnProperties = new VPNProperties(dedicatedIp);
 
             connectVPN(vpnProperties, commandVersion);
         }
@@ -365,14 +363,12 @@ public class VPNManager
 
             atomManagerInstance.Credentials = new Credentials(" ", " ");
 
-            DedicatedVPSModel dedicatedIp =
-                new DedicatedVPSModel(
+            VPNProperties vpnProperties =
+                new VPNProperties(
                     hostname,
                     new Protocol() { ProtocolSlug = "WireGuard" },
                     config
                 );
-
-            VPNProperties vpnProperties = new VPNProperties(dedicatedIp);
 
             connectVPN(vpnProperties, commandVersion);
         }

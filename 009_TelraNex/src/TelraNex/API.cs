@@ -15,7 +15,7 @@ namespace TelraNex
 {
 	public class TelraNexApi
 	{
-		private const string BaseUrl = "https://api.vpnservice.example/v2/client/";
+		internal const string BaseUrl = "https://api.vpnservice.example/v2/client/";
 
 		private const string TokenSection = "Tokens";
 		private const string AccessTokenKey = "AccessToken";
@@ -604,7 +604,7 @@ ToggleFavouriteCityAsync(
 				try
 				{
 					decryptedPassword =
-						VpnPasswordCrypto.Decrypt(password);
+						Atom.SDK.Core.Helpers.CryptoHelper.Decrypt(password);
 				}
 				catch (Exception ex)
 				{

@@ -12,21 +12,37 @@ namespace TelraNex
             this.assetPath = asset;
         }
         #region assets
+        /// <summary>
+        /// The embedded page file of this name (for example "/main.html" is the resource
+        /// TelraNex.Assets.main.html); null when there is none.
+        /// </summary>
         public MemoryStream getAssetStream()
         {
-            return null;
+            string resourceName = "TelraNex.Assets." + this.assetPath.TrimStart('/');
+            using (Stream strm = typeof(AssetManager).Assembly.GetManifestResourceStream(resourceName))
+            {
+                if (strm == null)
+                    return null;
+                var memory = new MemoryStream();
+                strm.CopyTo(memory);
+                memory.Position = 0;
+                return memory;
+            }
         }
         public Icon getIconAsset()
         {
-            return null;
+            using (MemoryStream strm = getAssetStream())
+                return strm == null ? null : new Icon(strm);
         }
         public byte[] getBinaryAsset()
         {
-            return Array.Empty<byte>();
+            using (MemoryStream strm = getAssetStream())
+                return strm?.ToArray() ?? Array.Empty<byte>();
         }
         public string getTextAsset()
         {
-            return "";
+            byte[] bytes = getBinaryAsset();
+            return System.Text.Encoding.UTF8.GetString(bytes);
         }
 
         /// <summary>

@@ -34,7 +34,7 @@ namespace TelraNex
 
         public void setMainWindow(MainWindow mW)
         {
-
+            this.currentWindow = mW;
         }
 
 
@@ -109,7 +109,7 @@ namespace TelraNex
                                 // Use selected file path in your application
                                 if (filePath != null)
                                 {
-                                    configManager.SetValue("TunnelApps", "Apps", filePath.ToString());
+                                    configManager.SetValue("TunnelApps", "Apps", (configManager.GetValue("TunnelApps", "Apps") + ";" + filePath).Trim(';'));
                                      
                                 }
                                 //Send it off
