@@ -36,7 +36,7 @@ namespace Atom.Tests.AtomCore
             }
 
             Assert.Contains("Warning: disk almost full", console.ToString());
-            Assert.DoesNotContain("disk full\n", console.ToString());
+            Assert.DoesNotContain("Critical Error", console.ToString());
             Assert.Equal(new[] { "disk almost full", "disk full" }, File.ReadAllLines(file + ".txt"));
             Directory.Delete(Path.GetDirectoryName(file), true);
         }
