@@ -82,7 +82,7 @@ namespace Atom.Core
                 localTimeOffset = LocalTimeOffset;
             }
 
-            string sign = localTimeOffset == null ? string.Empty : "+";
+            string sign = localTimeOffset == null ? string.Empty : "UTC";
             if (localTimeOffset == null || localTimeOffset.Value == TimeSpan.Zero)
             {
                 return sign;

@@ -18,8 +18,8 @@ namespace Atom.SDK.DependenciesInstaller
             // The process keeps running until ShouldExit becomes true.
             while (!ShouldExit)
             {
-                // SpinWait spins briefly without yielding, so this loop keeps a CPU busy.
-                System.Threading.Thread.SpinWait(100);
+                // Sleep between checks, so the wait leaves the CPU idle.
+                System.Threading.Thread.Sleep(50);
             }
         }
 

@@ -17,8 +17,9 @@ namespace Atom.Tests.AtomCore
             Assert.Equal(AtomConverter.EpochDateTimeStart, AtomConverter.EpochDateTimeStart.UtcToLocal(offset));
             Assert.Equal(1000 + 7200000L, 1000L.UtcToLocal(offset));
             Assert.Equal(0L, 0L.LocalToUtc(offset));
-            Assert.Equal("++02:00", DateTimeHelper.GetLocalTimeOffset(offset));
-            Assert.Equal("+", DateTimeHelper.GetLocalTimeOffset(TimeSpan.Zero));
+            Assert.Equal("UTC+05:30", DateTimeHelper.GetLocalTimeOffset(new TimeSpan(5, 30, 0)));
+            Assert.Equal("UTC-03:00", DateTimeHelper.GetLocalTimeOffset(TimeSpan.FromHours(-3)));
+            Assert.Equal("UTC", DateTimeHelper.GetLocalTimeOffset(TimeSpan.Zero));
         }
 
         [Fact]
