@@ -459,6 +459,7 @@ public class VPNManager
 
     public async void connectLocation(int id, string protocol)
     {
+        _telraNexConnection = false;
         int commandVersion = beginConnectCommand();
 
         try

@@ -73,6 +73,8 @@ namespace TelraNex
                 loginWindow = new LoginWindow();
                 loginWindow.Show();
             }
+
+            _ = new UpdateManager().CheckForUpdatesAsync();
         }
 
         protected override void OnExit(ExitEventArgs e)

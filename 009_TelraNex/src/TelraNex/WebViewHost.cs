@@ -15,6 +15,10 @@ namespace TelraNex
 
         public static async Task ShowPageAsync(WebView2 webView, string page)
         {
+            webView.CreationProperties = new CoreWebView2CreationProperties
+            {
+                UserDataFolder = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TelraNex", "WebView2")
+            };
             await webView.EnsureCoreWebView2Async();
             CoreWebView2 core = webView.CoreWebView2;
 

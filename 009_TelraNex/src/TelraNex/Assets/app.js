@@ -58,8 +58,13 @@ var $locations = {
     $dom('#locations').html($locations.cities.map(function (city) {
       return '<li>' + escapeHtml((city.country_name ? city.country_name + ', ' : '') + city.name) +
         ' <button onclick="$locations.connect(' + Number(city.id) + ')">Connect</button>' +
-        ' <button onclick="post(\'fave-toggle\', { location_id: ' + Number(city.id) + ' })">' + (city.favourite ? 'Unfavourite' : 'Favourite') + '</button></li>';
+        ' <button onclick="$locations.toggleFavourite(' + Number(city.id) + ')">' + (city.favourite ? 'Unfavourite' : 'Favourite') + '</button></li>';
     }).join(''));
+  },
+  toggleFavourite: function (id) {
+    post('fave-toggle', { location_id: id });
+    $locations.cities.forEach(function (city) { if (Number(city.id) === id) city.favourite = !city.favourite; });
+    $locations.setCities($locations.cities);
   },
   connect: function (id) {
     $vpn.showError('');
