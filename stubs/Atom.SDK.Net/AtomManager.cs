@@ -1,13 +1,19 @@
 // STAND-IN: a plain replacement for the VPN engine Atom.SDK.Net.AtomManager, which dials tunnels
 // through a Windows service, network drivers and the vendor's servers and is not rebuilt here. It
 // dials nothing: it keeps the status a dial would have and raises the engine's events in the order a
-// dial passes through them, with only the members that the TelraNex client calls.
+// dial passes through them, with only the members that the TelraNex client calls. Its locations come
+// from inventory.json beside this assembly, in the shape of the engine's downloaded inventory, and
+// while connected it reports each second the bytes this machine's network interfaces have received
+// and sent since the connection came up.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.NetworkInformation;
+using System.Threading;
 using System.Threading.Tasks;
 using Atom.Core.Exceptions;
 using Atom.Core.Models;
+using Atom.Core.Models.ApiModels;
 using Atom.SDK.Core;
 using Atom.SDK.Core.CustomEventArgs;
 using Atom.SDK.Core.CustomEventArgs.AtomShield;
@@ -23,6 +29,8 @@ namespace Atom.SDK.Net
         readonly object statusLock = new object();
         VPNStatus status = VPNStatus.Disconnected;
         Location connectedLocation;
+        Timer trafficTimer;
+        long[] trafficAtConnect;
 
         public event EventHandler<AtomInitializedEventArgs> AtomInitialized;
         public event EventHandler<AtomDependenciesMissingEventArgs> AtomDependenciesMissing;
@@ -54,6 +62,7 @@ namespace Atom.SDK.Net
                 Common.AtomServiceName = configuration.ServiceName;
             Common.WhiteLabeledAdapterName = configuration.VpnInterfaceName;
             Common.ParentApplicationName = configuration.ApplicationName;
+            LoadLocations();
 
             var manager = new AtomManager();
             Task.Delay(500).ContinueWith(_ => manager.AtomInitialized?.Invoke(manager, new AtomInitializedEventArgs()));
@@ -99,6 +108,8 @@ namespace Atom.SDK.Net
                         return;
                     status = VPNStatus.Connected;
                     connectedLocation = location;
+                    trafficAtConnect = ReadTraffic();
+                    trafficTimer = new Timer(_ => ReportTraffic(), null, 1000, 1000);
                 }
 
                 StateChanged?.Invoke(this, new StateChangedEventArgs(VPNState.AtomModeConnected));
@@ -141,8 +152,46 @@ namespace Atom.SDK.Net
                     return false;
                 status = VPNStatus.Disconnected;
                 connectedLocation = null;
+                trafficTimer?.Dispose();
+                trafficTimer = null;
                 return true;
             }
+        }
+
+        static void LoadLocations()
+        {
+            var path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(AtomManager).Assembly.Location), "inventory.json");
+            var body = Newtonsoft.Json.JsonConvert.DeserializeObject<Inventory>(System.IO.File.ReadAllText(path)).body;
+            Common.Countries = body.Countries.Select(c => new Country { CountrySlug = c.Iso, ISOCode = c.Iso, Name = c.Name, Latitude = c.Latitude, Longitude = c.Longitude, Protocols = ToProtocols(c.Protocols) }).ToList();
+            Common.Cities = body.Cities.Select(c => new City { Id = c.Id, Name = c.Name, CountrySlug = c.Country, Country = Common.Countries.FirstOrDefault(country => country.CountrySlug == c.Country), Protocols = ToProtocols(c.Protocols) }).ToList();
+        }
+
+        static List<Protocol> ToProtocols(Inventory.Protocol[] protocols) => protocols?.Select(p => new Protocol(p.Name)).ToList();
+
+        // Bytes received and sent by every network interface but the loopback, since it came up.
+        static long[] ReadTraffic()
+        {
+            var traffic = new long[2];
+            foreach (var nic in NetworkInterface.GetAllNetworkInterfaces().Where(n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback))
+            {
+                var statistics = nic.GetIPv4Statistics();
+                traffic[0] += statistics.BytesReceived;
+                traffic[1] += statistics.BytesSent;
+            }
+            return traffic;
+        }
+
+        void ReportTraffic()
+        {
+            long[] start;
+            lock (statusLock)
+            {
+                if (status != VPNStatus.Connected)
+                    return;
+                start = trafficAtConnect;
+            }
+            var now = ReadTraffic();
+            PacketsTransmitted?.Invoke(this, new PacketsTransmittedEventArgs { BytesReceived = now[0] - start[0], BytesSent = now[1] - start[1] });
         }
 
         public List<City> GetCities()
