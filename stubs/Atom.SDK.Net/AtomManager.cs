@@ -98,17 +98,18 @@ namespace Atom.SDK.Net
 
                 var location = new Location
                 {
-                    Country = vpnProperties.Country ?? vpnProperties.City?.Country ?? Common.Countries?.FirstOrDefault(c => c.CountrySlug == vpnProperties.City?.CountrySlug),
+                    Country = vpnProperties.Country ?? vpnProperties.City?.Country,
                     City = vpnProperties.City,
                     Server = vpnProperties.DedicatedHostName,
                 };
+                var traffic = ReadTraffic();
                 lock (statusLock)
                 {
                     if (status != VPNStatus.Connecting)
                         return;
                     status = VPNStatus.Connected;
                     connectedLocation = location;
-                    trafficAtConnect = ReadTraffic();
+                    trafficAtConnect = traffic;
                     trafficTimer = new Timer(_ => ReportTraffic(), null, 1000, 1000);
                 }
 
