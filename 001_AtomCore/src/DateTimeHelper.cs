@@ -87,7 +87,7 @@ namespace Atom.Core
             {
                 return sign;
             }
-            return sign + $"{((localTimeOffset.Value.Hours < 0) ? "-" : "+")}{localTimeOffset:hh\\:mm}";
+            return sign + $"{((localTimeOffset.Value < TimeSpan.Zero) ? "-" : "+")}{localTimeOffset:hh\\:mm}";
         }
 
         public static long UtcToLocal(this long date, TimeSpan? offset = null)

@@ -104,6 +104,9 @@ namespace Atom.Core
                 sw.WriteLine(string.Join(_separator.ToString(), l.Select(o => o)) + _separator);
             }
 
+            sw.Flush();
+            if (sw.BaseStream is MemoryStream written)
+                _rawData = written.ToArray();
             sw.Close();
 
             return true;
@@ -161,7 +164,7 @@ namespace Atom.Core
         }
         protected virtual StreamWriter GetStreamWriter()
         {
-            return new StreamWriter(new MemoryStream(_rawData), Atom.Core.StringTools.DefaultWindowsEncoding);
+            return new StreamWriter(new MemoryStream(), Atom.Core.StringTools.DefaultWindowsEncoding);
         }
 
         protected virtual void PreProcessHeaderLine(int headerLineNumber, ref string line)

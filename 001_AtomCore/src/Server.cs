@@ -144,9 +144,9 @@ namespace Atom.Core
 
                 Log.Info(string.Format("Connected to the database '{0}'", ODBCConnection.DataSource));
             }
-            catch
+            catch (Exception ex)
             {
-                Log.Warning("Database connection attempt failed");
+                Log.Warning(string.Format("Database connection attempt failed: {0}", ex.Message));
                 Thread.Sleep(3000);
             }
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Atom.Core;
 using Xunit;
 
@@ -33,6 +34,16 @@ namespace Atom.Tests.AtomCore
             var balancer = new CollectionBalancer<string, int>();
             Assert.Throws<ArgumentOutOfRangeException>(() => balancer.EvaluateNbGroupExpected(5, 0));
             Assert.Throws<ArgumentOutOfRangeException>(() => balancer.BalanceLoad(new Dictionary<string, List<int>> { ["a"] = new List<int> { 1 } }, 0).ToList());
+        }
+
+        [Fact]
+        public void The_count_stays_exact_when_threads_add_and_remove_at_once()
+        {
+            var dictionary = new Atom.Core.Collections.ConcurrentDictionary<int, int>();
+            Parallel.For(0, 1000000, i => dictionary.Add(i, i));
+            Parallel.For(0, 500000, i => dictionary.Remove(i, out _));
+
+            Assert.Equal(500000, dictionary.Count);
         }
 
         [Fact]

@@ -20,6 +20,7 @@ namespace Atom.Tests.AtomCore
             Assert.Equal("UTC+05:30", DateTimeHelper.GetLocalTimeOffset(new TimeSpan(5, 30, 0)));
             Assert.Equal("UTC-03:00", DateTimeHelper.GetLocalTimeOffset(TimeSpan.FromHours(-3)));
             Assert.Equal("UTC", DateTimeHelper.GetLocalTimeOffset(TimeSpan.Zero));
+            Assert.Equal("UTC-00:30", DateTimeHelper.GetLocalTimeOffset(TimeSpan.FromMinutes(-30)));
         }
 
         [Fact]

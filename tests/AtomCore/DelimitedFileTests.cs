@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Text;
 using Atom.Core;
 using Xunit;
 
@@ -38,6 +39,18 @@ namespace Atom.Tests.AtomCore
             {
                 File.Delete(path);
             }
+        }
+
+        [Fact]
+        public void Raw_data_is_read_and_written_back_whatever_its_new_length()
+        {
+            var stream = new DelimitedStream<PriceColumn> { RawData = Encoding.ASCII.GetBytes("Count;Name;Price\n3;apple;1,5\n") };
+            List<object[]> data = stream.Read();
+
+            Assert.True(stream.Write(new List<object[]>(), data));
+            Assert.Equal("3;apple;1.5;", Encoding.ASCII.GetString(stream.RawData).Trim());
+            Assert.True(stream.Write(new List<object[]>(), new List<object[]> { data[0], data[1], data[1] }));
+            Assert.Equal(new[] { "3;apple;1.5;", "3;apple;1.5;" }, Encoding.ASCII.GetString(stream.RawData).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
         }
 
         [Fact]

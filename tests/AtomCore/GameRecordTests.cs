@@ -22,6 +22,7 @@ namespace Atom.Tests.AtomCore
 
             Assert.Equal((30 << 25) | (13 << 19) | (24 << 13) | (12 << 8) | 17, new DateTime(2017, 12, 24, 13, 30, 0).Shift());
             Assert.Equal("900150983cd24fb0d6963f7d28e17f72", "abc".ToMD5());
+            Assert.NotEqual("café".ToMD5(), "cafè".ToMD5());
         }
     }
 }

@@ -38,19 +38,19 @@ namespace Atom.Core.Auth
         // Public Methods
         public async Task<AccessToken> Validate(string url)
         {
-            // GetToken returns null when the service sends no body, so this line then throws a
-            // NullReferenceException rather than the API exception below.
+            // GetToken returns null when the service sends no body; that ends in the API
+            // exception below, with no message.
             ApiEnvelope<AccessToken> webResponse = await GetToken(url);
-            if (webResponse.Success == true)
+            if (webResponse?.Success == true)
             {
                 return webResponse.Data;
             }
             else
             {
-                // Only failed envelopes reach here; the message comes from the service's error
-                // object, which must be present.
+                // Failed envelopes and missing bodies reach here; a failed envelope's message
+                // comes from the service's error object, which must be present.
                 throw new Exception("API Exception: " +
-                    webResponse.Error.ErrorMessage);
+                    webResponse?.Error.ErrorMessage);
             }
         }
 

@@ -1,12 +1,13 @@
 namespace Atom.Core.Collections
 {
     /// <summary>
-    /// Concurrent dictionary with its own Count that only Add and Remove update; Count is settable
-    /// and the ++/-- are not atomic, so it can drift under contention or through base methods.
+    /// Concurrent dictionary with its own Count that only Add and Remove update, atomically; Count
+    /// is settable, and calls through base methods leave it stale.
     /// </summary>
     public class ConcurrentDictionary<TKey, TValue> : System.Collections.Concurrent.ConcurrentDictionary<TKey, TValue>
     {
-        public new int Count { get; set; }
+        int _count;
+        public new int Count { get => _count; set => _count = value; }
 
         public bool Add(TKey key, TValue value)
         {
@@ -15,7 +16,7 @@ namespace Atom.Core.Collections
                 return false;
             }
 
-            Count++;
+            System.Threading.Interlocked.Increment(ref _count);
             return true;
         }
 
@@ -26,7 +27,7 @@ namespace Atom.Core.Collections
                 return false;
             }
 
-            Count--;
+            System.Threading.Interlocked.Decrement(ref _count);
             return true;
         }
 

@@ -12,9 +12,7 @@ namespace Atom.Core.Extensions
         {
             using (MD5 md5 = MD5.Create())
             {
-                // ASCII encoding turns non-ASCII characters into '?', so different such strings
-                // can hash alike.
-                byte[] inputBytes = Encoding.ASCII.GetBytes(input);
+                byte[] inputBytes = Encoding.UTF8.GetBytes(input);
                 byte[] hash = md5.ComputeHash(inputBytes);
 
                 var sb = new StringBuilder();

@@ -54,9 +54,9 @@ namespace Atom.Core.Managers
                 else
                     return await RequestToken(validator, ActiveBaseUrl);
 
-                // The cached token is reused only while fewer than ExpiresIn seconds have passed
-                // since Issued; once that age is reached it is dropped from AppConfig.
-                if (!((DateTime.Now - token.Issued).TotalSeconds < token.ExpiresIn))
+                // The cached token is reused only while fewer than Expiry seconds have passed
+                // since GeneratedAt; once that age is reached it is dropped from AppConfig.
+                if (!((DateTime.Now - token.GeneratedAt).TotalSeconds < token.Expiry))
                 {
                     AppConfig.Delete(AccessTokenKey);
                     // The retry finds no stored key, so it always requests a new token instead of
@@ -71,7 +71,7 @@ namespace Atom.Core.Managers
                 // Any failure, whether reading the cache or requesting a token, toggles between
                 // the main and fallback server before one more request; a failure in that request
                 // is not caught here.
-                var baseUrl = ActiveBaseUrl == ApiConfig.Atom ? ApiConfig.Fallback : ApiConfig.Atom;
+                var baseUrl = ActiveBaseUrl == ApiConfig.PrimaryBaseUrl ? ApiConfig.SecondaryBaseUrl : ApiConfig.PrimaryBaseUrl;
                 ActiveBaseUrl = baseUrl;
                 return await RequestToken(validator, ActiveBaseUrl);
             }

@@ -57,7 +57,7 @@ namespace Atom.Core.Networking
         /// </summary>
         public Client(System.Net.Sockets.Socket socket)
         {
-            ActiveClients.Add(this);
+            lock (ActiveClients) ActiveClients.Add(this);
 
             this.Socket = socket;
             this.ReceiveBuffer = new byte[65535];
@@ -73,7 +73,7 @@ namespace Atom.Core.Networking
 
         public Client(string targetIP, int targetPort)
         {
-            ActiveClients.Add(this);
+            lock (ActiveClients) ActiveClients.Add(this);
 
             this.Socket = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
             this.ReceiveBuffer = new byte[65535];
@@ -170,7 +170,7 @@ namespace Atom.Core.Networking
         /// </summary>
         private void ReceivedBytes(IAsyncResult e)
         {
-            if (!IsConnected) return;
+            if (!IsConnected) { Disconnect(); return; }
 
             int receivedCount;
             try { receivedCount = Socket.EndReceive(e); }
@@ -299,11 +299,9 @@ namespace Atom.Core.Networking
         /// </summary>
         public void Disconnect()
         {
-            if (!IsConnected) return;
+            lock (ActiveClients) if (!ActiveClients.Remove(this)) return;
 
             Log.Info("Disconnecting client");
-
-            ActiveClients.Remove(this);
 
             Socket.Close();
             ReceiveBuffer = new byte[0];

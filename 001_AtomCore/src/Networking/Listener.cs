@@ -60,6 +60,7 @@ namespace Atom.Core.Networking
             catch
             {
                 Diagnostics.Log.Warning(string.Format("Could not start the socket on {0}:{1}", IPAddress, Port));
+                Shutdown();
             }
         }
 
@@ -80,9 +81,17 @@ namespace Atom.Core.Networking
         {
             if (IsShutdown) return;
 
-            Client Connection = new Client(Socket.EndAccept(e));
+            try
+            {
+                Client Connection = new Client(Socket.EndAccept(e));
+            }
+            catch (Exception)
+            {
+                Diagnostics.Log.Warning(string.Format("Could not accept a connection on {0}:{1}", IPAddress, Port));
+            }
 
-            WaitForConnectionAttempt();
+            try { WaitForConnectionAttempt(); }
+            catch (ObjectDisposedException) { }
         }
 
 

@@ -597,7 +597,6 @@ namespace Atom.Core.Networking.Messages
             }
             else
             {
-                this.Write(true);
                 this.Write(0); // Time remaining
             }
         }
