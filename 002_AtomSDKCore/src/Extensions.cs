@@ -357,7 +357,7 @@ namespace Atom.SDK.Core
                     if (!countriesToIgnore.Contains(country.CountrySlug))
                     {
                         double distance = HelperMethods.GetCoordinatesDistance(sLatitude, sLongitude, country.Latitude, country.Longitude);
-                        if (smallestDistance == 0.0 || distance < smallestDistance)
+                        if (closetCountry == null || distance < smallestDistance)
                         {
                             smallestDistance = distance;
                             closetCountry = country;

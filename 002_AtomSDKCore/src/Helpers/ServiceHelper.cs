@@ -169,9 +169,11 @@ namespace Atom.SDK.Core.Helpers
         {
             try
             {
-                var svc = new ServiceController(serviceName);
-                serviceErrorMessage = string.Empty;
-                return svc.Status;
+                using (var svc = new ServiceController(serviceName))
+                {
+                    serviceErrorMessage = string.Empty;
+                    return svc.Status;
+                }
             }
             catch (Exception ex)
             {
@@ -303,6 +305,7 @@ namespace Atom.SDK.Core.Helpers
                 IntPtr serviceHandle = OpenService(scManagerHandle, svc.ServiceName, SERVICE_QUERY_CONFIG | SERVICE_CHANGE_CONFIG);
                 if (serviceHandle == IntPtr.Zero)
                 {
+                    CloseServiceHandle(scManagerHandle);
                     throw new ExternalException("Open Service Error");
                 }
                 else
@@ -313,6 +316,8 @@ namespace Atom.SDK.Core.Helpers
                     if (result == false)
                     {
                         var nError = new Win32Exception(Marshal.GetLastWin32Error());
+                        CloseServiceHandle(serviceHandle);
+                        CloseServiceHandle(scManagerHandle);
 
                         throw new ExternalException("Could not change service start type: "
                                                     + nError.Message);

@@ -23,7 +23,7 @@ namespace Atom.SDK.Core.Models
             try
             {
 
-                this.OpenRead(Downloader.FailbackAPI);
+                this.OpenRead(Downloader.FailbackAPI).Dispose();
                 return 200;
             }
             catch (WebException ex)
@@ -36,7 +36,7 @@ namespace Atom.SDK.Core.Models
         private int GetStatusCodeFromException(WebException o, ref int x)
         {
             var resp = (HttpWebResponse)o.Response;
-            return (int)resp.StatusCode;
+            return resp == null ? 0 : (int)resp.StatusCode;
         }
     }
 }
