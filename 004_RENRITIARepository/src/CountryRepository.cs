@@ -26,13 +26,13 @@ namespace RENRITIA.Repository
             // If there has a protocol variable fetch the user's accepted protocols
             if (protocol != null)
             {
-                // Fetch the accepted protocols by the user
+                // Fetch the names of the accepted protocols by the user
                 var userProtocols = await DbContext.Protocols
-                    .Where(x => x.Name.Equals(protocol) && x.IsActive && x.Accepted).ToListAsync();
+                    .Where(x => x.Name.Equals(protocol) && x.IsActive && x.Accepted).Select(x => x.Name).ToListAsync();
 
                 // Filter the countries based on the accepted protocol
                 countries = countries.Where(c => c.Servers.Any(x => userProtocols
-                    .Any(y => y.Name.Contains(x.Config))));
+                    .Any(y => y.Contains(x.Config))));
             }
             return await countries.ToListAsync();
         }

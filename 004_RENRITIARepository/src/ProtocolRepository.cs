@@ -62,6 +62,7 @@ namespace RENRITIA.Repository
             var cities = CityRepository.GetCities().GetAwaiter().GetResult();
             var countryProtocols = Db.Set<CountryProtocol>().ToList();
             var cityProtocols = Db.Set<CityProtocol>().ToList();
+            var storedProtocols = Db.Protocol.ToList();
 
             var protocols = new List<Protocol>();
 
@@ -71,6 +72,8 @@ namespace RENRITIA.Repository
             {
                 var protocol = new Protocol
                 {
+                    // The stored protocol of the same inventory and property keeps its id, so its row and mappings are found.
+                    ProtocolId = storedProtocols.FirstOrDefault(x => x.Inventory?.Id == inventory.Id && x.DbProperty?.DbPropertyId == property.DbPropertyId)?.ProtocolId ?? 0,
                     Inventory = inventory,
                     DbProperty = property,
                     CountryProtocols = new List<CountryProtocol>(),
