@@ -307,7 +307,7 @@ namespace CaldeRia.AtomBroker
 
         private string ReadLine(DateTime deadlineUtc)
         {
-            StringBuilder builder = new StringBuilder();
+            List<byte> line = new List<byte>();
             byte[] buffer = new byte[1];
 
             while (true)
@@ -330,9 +330,9 @@ namespace CaldeRia.AtomBroker
                 catch (ObjectDisposedException) { return null; }
 
                 if (value < 0) return null;
-                if (value == (int)'\n') return builder.ToString().TrimEnd('\r');
-                if (builder.Length >= MaxResponseCharacters) return null;
-                builder.Append((char)value);
+                if (value == (int)'\n') return Encoding.UTF8.GetString(line.ToArray()).TrimEnd('\r');
+                if (line.Count >= MaxResponseCharacters) return null;
+                line.Add((byte)value);
             }
         }
 

@@ -157,7 +157,7 @@ namespace CaldeRia.AtomBroker
 
                 if (seen.Add(host))
                 {
-                    domains.Add(new SplitTunnelDomain(host.ToLowerInvariant(), entry["includeSubdomains"] != null && (bool)entry["includeSubdomains"]));
+                    domains.Add(new SplitTunnelDomain(host.ToLowerInvariant(), entry["includeSubdomains"]?.Type == JTokenType.Boolean && (bool)entry["includeSubdomains"]));
                 }
             }
 

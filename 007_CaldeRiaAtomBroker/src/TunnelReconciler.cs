@@ -91,7 +91,9 @@ namespace CaldeRia.AtomBroker
 
             BrokerLog.Info("Reconcile (" + phase + "): a tunnel is up that this broker did not dial: " + left + ".");
 
-            var closed = HangUpRasConnections() + SignalOpenVpnProcesses();
+            var hungUp = HangUpRasConnections();
+            var signalled = SignalOpenVpnProcesses();
+            var closed = hungUp + signalled;
             if (closed == 0)
             {
                 // Nothing of ours to hang up or signal.
@@ -99,27 +101,30 @@ namespace CaldeRia.AtomBroker
                 return true;
             }
 
-            if (AwaitTeardown(timeout))
+            // A TAP adapter is waited for only when an openvpn of ours was asked to exit; another
+            // client's adapter stays up.
+            if (AwaitTeardown(timeout, signalled > 0))
             {
                 BrokerLog.Info("Reconcile (" + phase + "): the tunnel is closed.");
                 return true;
             }
 
             BrokerLog.Error("Reconcile (" + phase + "): the tunnel is still up after " + (int)timeout.TotalSeconds
-                + "s: " + (Describe() ?? "<gone>") + ". It is no longer reachable from this process"
+                + "s: " + (Describe(signalled > 0) ?? "<gone>") + ". It is no longer reachable from this process"
                 + "; clearing it needs the elevated repair path.");
             return false;
         }
 
         /// <summary>
-        /// What, if anything, is still up: a TAP adapter that is up, and RAS connections on
-        /// our phonebook entry. <c>null</c> when there is none.
+        /// What, if anything, is still up: a TAP adapter that is up (unless
+        /// <paramref name="countTapAdapter"/> is false), and RAS connections on our phonebook
+        /// entry. <c>null</c> when there is none.
         /// </summary>
-        public static string? Describe()
+        public static string? Describe(bool countTapAdapter = true)
         {
             var found = new List<string>();
 
-            var adapter = UpTapAdapter();
+            var adapter = countTapAdapter ? UpTapAdapter() : null;
             if (adapter != null)
             {
                 found.Add("TAP adapter '" + adapter.Description + "' is up");
@@ -136,12 +141,12 @@ namespace CaldeRia.AtomBroker
             return found.Count == 0 ? null : string.Join("; ", found);
         }
 
-        private static bool AwaitTeardown(TimeSpan timeout)
+        private static bool AwaitTeardown(TimeSpan timeout, bool countTapAdapter)
         {
             var deadline = DateTime.UtcNow + timeout;
             while (DateTime.UtcNow < deadline)
             {
-                if (Describe() == null)
+                if (Describe(countTapAdapter) == null)
                 {
                     return true;
                 }
@@ -149,7 +154,7 @@ namespace CaldeRia.AtomBroker
                 Thread.Sleep(250);
             }
 
-            return Describe() == null;
+            return Describe(countTapAdapter) == null;
         }
 
         /// <summary>
