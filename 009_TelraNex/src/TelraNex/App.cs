@@ -175,7 +175,7 @@ namespace TelraNex
 
         public async Task<string> PickExecutableFileAsync()
         {
-            return await Task.Run(() =>
+            return await Dispatcher.InvokeAsync(() =>
             {
                 var dlg = new Microsoft.Win32.OpenFileDialog
                 {

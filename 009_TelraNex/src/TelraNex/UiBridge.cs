@@ -45,12 +45,12 @@ namespace TelraNex
 
             if (data.TryGetValue("action", out var action))
             {
-                HandleAction(action.ToString(), data);
+                HandleAction(action.ToString(), data).ContinueWith(t => VPNManager.debug("Action " + action + " failed: " + t.Exception.GetBaseException().Message), TaskContinuationOptions.OnlyOnFaulted);
             }
 
         }
 
-        private async void HandleAction(string action, Dictionary<string, object> data)
+        private async Task HandleAction(string action, Dictionary<string, object> data)
         {
 
             App app = (App)Application.Current;

@@ -3,7 +3,9 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
@@ -184,7 +186,13 @@ namespace TelraNex
                         downloadSucceeded = true;
                     }
 
-                    if (downloadSucceeded)
+                    if (downloadSucceeded && !IsSignedLikeThisProgram(tempDownloadPath))
+                    {
+                        Log("The downloaded installer is not validly signed by this program's publisher.");
+                        File.Delete(tempDownloadPath);
+                        MessageBox.Show("Could not download the update. Please try again later.", "Download Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    }
+                    else if (downloadSucceeded)
                     {
                         Log("Download completed. Starting installer.");
                         Process.Start(tempDownloadPath);
@@ -208,6 +216,60 @@ namespace TelraNex
                     cancellationTokenSource.Dispose();
                 }
             }
+        }
+
+        // The installer runs only when Windows verifies its Authenticode signature and its signer is the one of this program.
+        private static bool IsSignedLikeThisProgram(string path)
+        {
+            IntPtr file = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WinTrustFileInfo)));
+            Marshal.StructureToPtr(new WinTrustFileInfo { cbStruct = (uint)Marshal.SizeOf(typeof(WinTrustFileInfo)), pcwszFilePath = path }, file, false);
+            try
+            {
+                var data = new WinTrustData { cbStruct = (uint)Marshal.SizeOf(typeof(WinTrustData)), dwUIChoice = 2, dwUnionChoice = 1, pFile = file };
+
+                return WinVerifyTrust(IntPtr.Zero, new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE"), ref data) == 0
+                    && X509Certificate.CreateFromSignedFile(path).Subject == X509Certificate.CreateFromSignedFile(Assembly.GetExecutingAssembly().Location).Subject;
+            }
+            catch (Exception ex)
+            {
+                Log("Signature check failed: " + ex.Message);
+                return false;
+            }
+            finally
+            {
+                Marshal.DestroyStructure(file, typeof(WinTrustFileInfo));
+                Marshal.FreeHGlobal(file);
+            }
+        }
+
+        [DllImport("wintrust.dll", CharSet = CharSet.Unicode)]
+        private static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid action, ref WinTrustData data);
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private struct WinTrustFileInfo
+        {
+            public uint cbStruct;
+            public string pcwszFilePath;
+            public IntPtr hFile;
+            public IntPtr pgKnownSubject;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WinTrustData
+        {
+            public uint cbStruct;
+            public IntPtr pPolicyCallbackData;
+            public IntPtr pSIPClientData;
+            public uint dwUIChoice;
+            public uint fdwRevocationChecks;
+            public uint dwUnionChoice;
+            public IntPtr pFile;
+            public uint dwStateAction;
+            public IntPtr hWVTStateData;
+            public IntPtr pwszURLReference;
+            public uint dwProvFlags;
+            public uint dwUIContext;
+            public IntPtr pSignatureSettings;
         }
 
         private static void SetHeaders(HttpClient httpClient)
