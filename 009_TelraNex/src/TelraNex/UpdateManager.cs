@@ -186,14 +186,16 @@ namespace TelraNex
                         downloadSucceeded = true;
                     }
 
-                    if (downloadSucceeded && !IsSignedLikeThisProgram(tempDownloadPath))
+                    if (downloadSucceeded)
                     {
-                        Log("The downloaded installer is not validly signed by this program's publisher.");
-                        File.Delete(tempDownloadPath);
-                        MessageBox.Show("Could not download the update. Please try again later.", "Download Error", MessageBoxButton.OK, MessageBoxImage.Error);
-                    }
-                    else if (downloadSucceeded)
-                    {
+                        if (!IsSignedLikeThisProgram(tempDownloadPath))
+                        {
+                            Log("The downloaded installer is not validly signed by this program's publisher.");
+                            File.Delete(tempDownloadPath);
+                            MessageBox.Show("Could not download the update. Please try again later.", "Download Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                            return;
+                        }
+
                         Log("Download completed. Starting installer.");
                         Process.Start(tempDownloadPath);
                         Application.Current.Shutdown();
