@@ -7,7 +7,7 @@ namespace Atom.Tests
         [Fact]
         public void A_key_ends_the_installer_after_its_prompt()
         {
-            using (var process = Run.Start(typeof(Atom.SDK.DependenciesInstaller.AtomDependeniesInstaller)))
+            using (var process = Run.Start(typeof(Atom.SDK.DependenciesInstaller.AtomDependenciesInstaller)))
             {
                 Assert.Equal("Press any key to exit the program", process.StandardOutput.ReadLine());
                 process.StandardInput.Write('x');

@@ -2,7 +2,7 @@ using System;
 
 namespace Atom.SDK.DependenciesInstaller
 {
-    class AtomDependeniesInstaller
+    class AtomDependenciesInstaller
     {
         static volatile bool ShouldExit = false;
         static void Main(string[] args)
