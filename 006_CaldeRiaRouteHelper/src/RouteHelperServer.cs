@@ -72,11 +72,11 @@ namespace CaldeRia.RouteHelper
             {
                 try
                 {
-                    int removed = VendorLanBlock.RemoveAll("CaldeRiaService");
+                    int removed = VendorLanBlock.RemoveAll(VendorTunnel.ServiceName);
                     if (removed > 0)
                     {
                         HelperLog.Info("Removed " + removed.ToString(CultureInfo.InvariantCulture)
-                            + " '" + VendorLanBlock.RuleName("CaldeRiaService") + "' firewall rule(s) left from an earlier session.");
+                            + " '" + VendorLanBlock.RuleName(VendorTunnel.ServiceName) + "' firewall rule(s) left from an earlier session.");
                     }
                 }
                 catch (Exception error)
@@ -401,10 +401,10 @@ namespace CaldeRia.RouteHelper
 
         private JObject ClearVendorLanBlock()
         {
-            int removed = VendorLanBlock.RemoveAll("CaldeRiaService");
+            int removed = VendorLanBlock.RemoveAll(VendorTunnel.ServiceName);
 
             HelperLog.Info("Removed " + removed.ToString(CultureInfo.InvariantCulture)
-                + " '" + VendorLanBlock.RuleName("CaldeRiaService") + "' firewall rule(s).");
+                + " '" + VendorLanBlock.RuleName(VendorTunnel.ServiceName) + "' firewall rule(s).");
 
             var result = Status();
             result["removed"] = removed;

@@ -88,12 +88,12 @@ namespace CaldeRia.RouteHelper
             }
 
             var physical = PhysicalDefaultRoute(family);
-            string smart = (family == AfInet) ? "IPv4" : "IPv6";
+            string familyName = (family == AfInet) ? "IPv4" : "IPv6";
 
             HelperLog.Info(physical.HasValue
-                ? "The best " + smart + " route leaves through tunnel interface " + Describe(best.InterfaceLuid)
+                ? "The best " + familyName + " route leaves through tunnel interface " + Describe(best.InterfaceLuid)
                     + "; took the default route through " + Describe(physical.InterfaceLuid) + " instead."
-                : "Egress not captured: the best " + smart + " route leaves through tunnel interface "
+                : "Egress not captured: the best " + familyName + " route leaves through tunnel interface "
                     + Describe(best.InterfaceLuid) + ", and no network card has a default route.");
 
             return physical;

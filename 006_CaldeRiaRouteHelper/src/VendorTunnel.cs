@@ -97,8 +97,7 @@ namespace CaldeRia.RouteHelper
         {
             try
             {
-                object raw;
-                string path;
+                string raw;
 
                 using (RegistryKey key = Registry.LocalMachine.OpenSubKey(
                     @"SYSTEM\CurrentControlSet\Services\" + ServiceName))
@@ -106,9 +105,9 @@ namespace CaldeRia.RouteHelper
                     raw = key == null ? null : key.GetValue("ImagePath") as string;
                 }
 
-                if (string.IsNullOrWhiteSpace((string)raw))
+                if (string.IsNullOrWhiteSpace(raw))
                     return null;
-                path = ExecutableOf((string)raw);
+                string path = ExecutableOf(raw);
 
                 return path == null ? null : Path.GetDirectoryName(path);
             }
