@@ -92,11 +92,11 @@ namespace CaldeRia.AtomBroker
         public RouteApplyResult ApplyRoutes(IEnumerable<string> prefixes)
         {
             RouteApplyResult outcome = new RouteApplyResult();
-            JArray arr = new JArray(prefixes.Cast<object>().ToArray());
+            JArray routes = new JArray(prefixes.Cast<object>().ToArray());
 
             lock (_gate)
             {
-                JObject result = Send("applyRoutes", new JObject { ["routes"] = arr });
+                JObject result = Send("applyRoutes", new JObject { ["routes"] = routes });
                 if (result == null)
                 {
                     outcome.Error = LastError ?? "route helper is unavailable";
@@ -330,7 +330,7 @@ namespace CaldeRia.AtomBroker
                 catch (ObjectDisposedException) { return null; }
 
                 if (value < 0) return null;
-                if (value == (int)'\n') return Encoding.UTF8.GetString(line.ToArray()).TrimEnd('\r');
+                if (value == '\n') return Encoding.UTF8.GetString(line.ToArray()).TrimEnd('\r');
                 if (line.Count >= MaxResponseCharacters) return null;
                 line.Add((byte)value);
             }

@@ -83,7 +83,7 @@ namespace CaldeRia.AtomBroker
 
         private static bool Has(object rules, string name)
         {
-            var rule = (object?)null;
+            object? rule = null;
             try
             {
                 rule = Invoke(rules, "Item", BindingFlags.InvokeMethod, name);
