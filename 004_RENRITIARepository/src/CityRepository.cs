@@ -20,8 +20,7 @@ namespace RENRITIA.Repository
 
         public async Task<List<City>> GetCities(string protocol = null)
         {
-            List<Country> countries;
-            countries = await CountryRepository.GetCountries(protocol);
+            List<Country> countries = await CountryRepository.GetCountries(protocol);
 
             Func<City, bool> filter = Filter(protocol, countries);
             return (await Context.Cities.ToListAsync()).Where(filter).ToList();

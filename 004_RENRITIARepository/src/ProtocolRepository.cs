@@ -11,8 +11,7 @@ namespace RENRITIA.Repository
 {
     public class ProtocolRepository : Repository<Protocol>, IProtocolRepository
     {
-        private IDbPropertyRepository
-            PropertyRepository { get; set; }
+        private IDbPropertyRepository PropertyRepository { get; set; }
 
         private ICountryRepository CountryRepository { get; set; }
         private ICityRepository CityRepository { get; set; }
@@ -32,8 +31,7 @@ namespace RENRITIA.Repository
 
         public async Task FillInventory(Inventory inventory, bool flushFirst = false)
         {
-            var task = flushFirst ? FlushDatabase() : Task.Delay(0);
-            await task;
+            await (flushFirst ? FlushDatabase() : Task.Delay(0));
 
             var protocols = PrepareProtocols(inventory);
 
