@@ -26,7 +26,7 @@ namespace ServiceInstaller
             if (isOpenVpnInstalled)
             {
                 WriteLog("Installing utility.");
-                RemoveDefetiveAtomIcon();
+                RemoveDefectiveAtomIcon();
             }
 
             try
@@ -166,10 +166,10 @@ namespace ServiceInstaller
             Console.WriteLine(message);
         }
 
-        public static bool SetDirectoryAccess(string FileName, string Account, SecurityIdentifier securityIdentifier, bool allow)
+        public static bool SetDirectoryAccess(string directoryPath, string account, SecurityIdentifier securityIdentifier, bool allow)
         {
             // Create a new DirectoryInfo object.
-            DirectoryInfo dInfo = new DirectoryInfo(FileName);
+            DirectoryInfo dInfo = new DirectoryInfo(directoryPath);
 
             // Get a DirectorySecurity object that represents the 
             // current security settings.
@@ -214,8 +214,8 @@ namespace ServiceInstaller
             foreach (DirectoryInfo diSourceSubDir in source.GetDirectories())
             {
                 DirectoryInfo nextTargetSubDir = target.CreateSubdirectory(diSourceSubDir.Name);
-                // Subdirectories are copied with the default argument, which line 170 turns back
-                // into overwrite anyway.
+                // Subdirectories are copied with the default argument, which the start of this
+                // method turns back into overwrite anyway.
                 CopyAll(diSourceSubDir, nextTargetSubDir);
             }
         }
@@ -227,7 +227,7 @@ namespace ServiceInstaller
             return Path.Combine(new DirectoryInfo(Assembly.GetExecutingAssembly().Location).Parent.FullName, Common.HOST_FINISHER_CS_FILE_NAME);
         }
 
-        static void RemoveDefetiveAtomIcon()
+        static void RemoveDefectiveAtomIcon()
         {
             try
             {
