@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.ComponentModel;
 
 namespace Atom.SDK.Core.Enumerations
@@ -60,19 +59,5 @@ namespace Atom.SDK.Core.Enumerations
         Connecting = 1,
         Disconnected = 2,
         Disconnecting = 3
-    }
-}
-
-namespace Atom.SDK.Core.Interfaces
-{
-    internal interface IEventAdditionalPropertiesProvider<TKey, TValue> {
-        /// <summary>
-        /// Ads to a dictionary some properties for application insights, propertyValues parameter is the dictionary of key value pairs with the
-        /// event's properties if "additionalProperties" is overriden then the new can be added to the existing ones from propertyValues.
-        /// Additional properties should be used as a basis for grouping into categories by the ones that implement this interface.
-        /// </summary>
-        /// <param name="eventName"></param>
-        /// <param name="propertyValues"></param>
-        void AddAdditionalProperties(string eventName, ref Dictionary<string, TValue> propertyValues);
     }
 }

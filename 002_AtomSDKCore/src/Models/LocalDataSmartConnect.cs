@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 
 namespace Atom.SDK.Core.Models
 {
-    internal class LocalDataSmartConnct
+    internal class LocalDataSmartConnect
     {
         [JsonProperty("host", NullValueHandling = NullValueHandling.Ignore)]
         internal string Host { get; set; }
