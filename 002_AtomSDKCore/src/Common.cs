@@ -58,8 +58,8 @@ namespace Atom.SDK.Core
                     ExeConfigurationFileMap configFileMap = new ExeConfigurationFileMap();
                     // The config sits beside the executing assembly, e.g. C:\App\Atom.SDK.Net.dll
                     // becomes C:\App\Atom.SDK.Net.dll.config.
-                    string ConfigFile_PATH = new DirectoryInfo(Assembly.GetExecutingAssembly().Location).Parent.FullName + "\\Atom.SDK.Net.dll.config";
-                    configFileMap.ExeConfigFilename = ConfigFile_PATH;
+                    string configFilePath = new DirectoryInfo(Assembly.GetExecutingAssembly().Location).Parent.FullName + "\\Atom.SDK.Net.dll.config";
+                    configFileMap.ExeConfigFilename = configFilePath;
                     _appSettings = ConfigurationManager.OpenMappedExeConfiguration(configFileMap, ConfigurationUserLevel.None);
                 }
                 return _appSettings;
@@ -152,7 +152,7 @@ namespace Atom.SDK.Core
         /// <summary>
         /// Decrypted again on every read; nothing is cached.
         /// </summary>
-        internal static string StaggingToken { get { return CryptoHelper.Decrypt("ENCRYPTED_STAGING_TOKEN_PLACEHOLDER"); } }
+        internal static string StagingToken { get { return CryptoHelper.Decrypt("ENCRYPTED_STAGING_TOKEN_PLACEHOLDER"); } }
         internal static string GetToken { get { return CryptoHelper.Decrypt(ApiUrls.telemetry_key); } }
         internal static string SplitTunnelingDriverName { get { return "avpndriver"; } }
         internal static string ServiceNameKey { get { return "ServiceName"; } }
@@ -248,7 +248,7 @@ namespace Atom.SDK.Core
                 return Common.AtomProgramFilePath + "\\" + AtomService_FolderName + "\\" + DriverFolderPath_Windows10x64;
             }
         }
-        internal static string DriverFolderPathWindowx86
+        internal static string DriverFolderPathWindowsx86
         {
             get
             {
@@ -313,12 +313,12 @@ namespace Atom.SDK.Core
         {
             get
             {
-                string x = CurrentBaseURL;
-                if (!x.EndsWith("/"))
+                string baseUrl = CurrentBaseURL;
+                if (!baseUrl.EndsWith("/"))
                 {
-                    return x + "/";
+                    return baseUrl + "/";
                 }
-                return x;
+                return baseUrl;
             }
         }
         internal static string PAASAPI_accessToken { get { return PAASAPI_Base + ApiUrls.auth_accessToken; } }
@@ -492,10 +492,10 @@ namespace Atom.SDK.Core
 
         internal static string GetEndPoint(string url)
         {
-            Uri UriResult = new Uri(url);
+            Uri uri = new Uri(url);
 
-            if (UriResult != null)
-                return UriResult.AbsolutePath;
+            if (uri != null)
+                return uri.AbsolutePath;
             else
                 return url;
         }

@@ -47,9 +47,9 @@ namespace Atom.SDK.Core
         /// <summary>
         /// Internal so only the SDK raises these events; a null exception is allowed.
         /// </summary>
-        internal ErrorEventArgs(AtomException exeption)
+        internal ErrorEventArgs(AtomException exception)
         {
-            Exception = exeption;
+            Exception = exception;
         }
     }
 }

@@ -20,19 +20,19 @@ namespace Atom.SDK.Core
     {
         internal static int ToVpnStrategy(this Protocol protocol)
         {
-            return ((Enumerations.RASProtocols)Atom.Core.Helpers.Extensions.ToEnum<Enumerations.RASProtocols>(protocol.ProtocolSlug)).GetAttributeOfType<IsProtocolAttribute>().VpnStrategy;
+            return Atom.Core.Helpers.Extensions.ToEnum<Enumerations.RASProtocols>(protocol.ProtocolSlug).GetAttributeOfType<IsProtocolAttribute>().VpnStrategy;
         }
 
         internal static String ToDeviceName(this Protocol protocol)
         {
-            return ((Enumerations.RASProtocols)Atom.Core.Helpers.Extensions.ToEnum<Enumerations.RASProtocols>(protocol.ProtocolSlug)).GetAttributeOfType<IsProtocolAttribute>().DeviceName;
+            return Atom.Core.Helpers.Extensions.ToEnum<Enumerations.RASProtocols>(protocol.ProtocolSlug).GetAttributeOfType<IsProtocolAttribute>().DeviceName;
         }
 
         internal static bool IsSupported(this Protocol protocol)
         {
             try
             {
-                return ((Enumerations.Protocols)Atom.Core.Helpers.Extensions.ToEnum<Enumerations.Protocols>(protocol.ProtocolSlug)).GetAttributeOfType<IsProtocolAttribute>().IsSupported;
+                return Atom.Core.Helpers.Extensions.ToEnum<Enumerations.Protocols>(protocol.ProtocolSlug).GetAttributeOfType<IsProtocolAttribute>().IsSupported;
             }
             catch
             {
@@ -62,11 +62,11 @@ namespace Atom.SDK.Core
             }
         }
 
-        internal static bool Contains(this string source, string substring, System.StringComparison comparisionType)
+        internal static bool Contains(this string source, string substring, System.StringComparison comparisonType)
         {
             return source != null
                   && substring != null
-                  && source.IndexOf(substring, comparisionType) >= 0;
+                  && source.IndexOf(substring, comparisonType) >= 0;
         }
 
         internal static bool IsOpenVpnProtocol(this Enumerations.Protocols protocol)
@@ -345,7 +345,7 @@ namespace Atom.SDK.Core
 
         internal static Country GetClosestCountry(this IEnumerable<Country> countries, double sLatitude, double sLongitude, IEnumerable<string> countriesToIgnore = null)
         {
-            Country closetCountry = null;
+            Country closestCountry = null;
             double smallestDistance = 0.0;
 
             countriesToIgnore = countriesToIgnore ?? new string[0];
@@ -357,16 +357,16 @@ namespace Atom.SDK.Core
                     if (!countriesToIgnore.Contains(country.CountrySlug))
                     {
                         double distance = HelperMethods.GetCoordinatesDistance(sLatitude, sLongitude, country.Latitude, country.Longitude);
-                        if (closetCountry == null || distance < smallestDistance)
+                        if (closestCountry == null || distance < smallestDistance)
                         {
                             smallestDistance = distance;
-                            closetCountry = country;
+                            closestCountry = country;
                         }
                     }
                 }
             }
 
-            return closetCountry;
+            return closestCountry;
         }
     }
 }

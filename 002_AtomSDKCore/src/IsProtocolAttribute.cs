@@ -7,9 +7,9 @@ namespace Atom.SDK.Core
     {
         readonly string nameUsedInRAS;
 
-        public IsProtocolAttribute(string positionalString)
+        public IsProtocolAttribute(string nameUsedInRAS)
         {
-            this.nameUsedInRAS = positionalString;
+            this.nameUsedInRAS = nameUsedInRAS;
 
         }
 

@@ -18,7 +18,7 @@ namespace ServiceInstaller
                 bool isWindows10 = Environment.OSVersion.Version.Major >= 10;
                 string driverFolder = Environment.Is64BitOperatingSystem
                     ? (isWindows10 ? Common.DriverFolderPathWindows10x64 : Common.DriverFolderPathWindowsx64)
-                    : (isWindows10 ? Common.DriverFolderPathWindows10x86 : Common.DriverFolderPathWindowx86);
+                    : (isWindows10 ? Common.DriverFolderPathWindows10x86 : Common.DriverFolderPathWindowsx86);
 
                 WriteLog(string.Format("{0} TAP driver, attempt {1}: {2}", isUninstall ? "Uninstalling" : "Installing", attempt, fileName));
                 HelperMethods.ExecuteBatFile(Path.Combine(driverFolder, fileName), driverFolder);

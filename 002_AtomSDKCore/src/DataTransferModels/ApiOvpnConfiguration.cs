@@ -7,6 +7,6 @@ namespace Atom.SDK.Core.DataTransferModels
     class ApiOvpnConfiguration
     {
         [JsonProperty("ovpn_configuration")]
-        internal List<OvpnConfiguration> OvpnCOnfigurations { get; set; }
+        internal List<OvpnConfiguration> OvpnConfigurations { get; set; }
     }
 }

@@ -5,7 +5,7 @@ namespace Atom.SDK.Core.Helper
 {
     class ServiceLogger
     {
-        public static void Log(string Message)
+        public static void Log(string message)
         {
 
             try
@@ -21,14 +21,14 @@ namespace Atom.SDK.Core.Helper
                     // Create a file to write to.   
                     using (StreamWriter sw = File.CreateText(filepath))
                     {
-                        sw.WriteLine(DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss.ffff tt") + " : "+ Message);
+                        sw.WriteLine(DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss.ffff tt") + " : "+ message);
                     }
                 }
                 else
                 {
                     using (StreamWriter sw = File.AppendText(filepath))
                     {
-                        sw.WriteLine(DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss.ffff tt") + " : " + Message);
+                        sw.WriteLine(DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss.ffff tt") + " : " + message);
                     }
                 }
             }

@@ -54,7 +54,7 @@ namespace Atom.SDK.Core.Helpers
 
         private static string Encrypt(string textToEncrypt, string key)
         {
-            RijndaelManaged RijndaelCipher = new RijndaelManaged
+            RijndaelManaged rijndaelCipher = new RijndaelManaged
             {
                 Mode = CipherMode.CBC,
                 Padding = PaddingMode.PKCS7,
@@ -70,9 +70,9 @@ namespace Atom.SDK.Core.Helpers
                 len = keyBytes.Length;
             }
             Array.Copy(pwdBytes, keyBytes, len);
-            RijndaelCipher.Key = keyBytes;
-            RijndaelCipher.IV = keyBytes;
-            ICryptoTransform transform = RijndaelCipher.CreateEncryptor();
+            rijndaelCipher.Key = keyBytes;
+            rijndaelCipher.IV = keyBytes;
+            ICryptoTransform transform = rijndaelCipher.CreateEncryptor();
             byte[] plainText = Encoding.UTF8.GetBytes(textToEncrypt);
             return Convert.ToBase64String(transform.TransformFinalBlock(plainText, 0, plainText.Length));
         }

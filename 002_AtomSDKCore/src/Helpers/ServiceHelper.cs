@@ -19,7 +19,6 @@ namespace Atom.SDK.Core.Helpers
         private const uint SERVICE_NO_CHANGE = 0xFFFFFFFF;
         private const uint SERVICE_QUERY_CONFIG = 0x00000001;
         private const uint SERVICE_CHANGE_CONFIG = 0x00000002;
-        private const uint SC_MANAGER_AL0L_ACCESS = 0xF003F;
         private const uint SC_MANAGER_ALL_ACCESS = 0xF003F;
 
         #region External Functions
@@ -183,10 +182,10 @@ namespace Atom.SDK.Core.Helpers
         }
 
         internal static void SetStartMode(string serviceName, ServiceStartMode serviceStartMode,
-                                          out bool isPermissionDenied, out string errorMessge)
+                                          out bool isPermissionDenied, out string errorMessage)
         {
             isPermissionDenied = false;
-            errorMessge = null;
+            errorMessage = null;
             try
             {
                 var svc = new ServiceController(serviceName);
@@ -194,17 +193,17 @@ namespace Atom.SDK.Core.Helpers
                 {
                     StopService(serviceName);
                     ChangeStartMode(svc, serviceStartMode);
-                    StartService(serviceName, out errorMessge);
+                    StartService(serviceName, out errorMessage);
                 }
             }
-            catch (SecurityException ss)
+            catch (SecurityException ex)
             {
                 isPermissionDenied = true;
-                errorMessge = ss?.Message;
+                errorMessage = ex?.Message;
             }
             catch (Exception ex)
             {
-                errorMessge = ex?.Message;
+                errorMessage = ex?.Message;
             }
         }
 
@@ -295,7 +294,7 @@ namespace Atom.SDK.Core.Helpers
 
         private static void ChangeStartMode(ServiceController svc, ServiceStartMode mode)
         {
-            IntPtr scManagerHandle = OpenSCManager(null, null, SC_MANAGER_AL0L_ACCESS);
+            IntPtr scManagerHandle = OpenSCManager(null, null, SC_MANAGER_ALL_ACCESS);
             if (scManagerHandle == IntPtr.Zero)
             {
                 throw new SecurityException("Permission denied. Open Service Manager Error");
@@ -315,12 +314,12 @@ namespace Atom.SDK.Core.Helpers
                                                       null);
                     if (result == false)
                     {
-                        var nError = new Win32Exception(Marshal.GetLastWin32Error());
+                        var error = new Win32Exception(Marshal.GetLastWin32Error());
                         CloseServiceHandle(serviceHandle);
                         CloseServiceHandle(scManagerHandle);
 
                         throw new ExternalException("Could not change service start type: "
-                                                    + nError.Message);
+                                                    + error.Message);
                     }
                     CloseServiceHandle(serviceHandle);
                     CloseServiceHandle(scManagerHandle);

@@ -233,7 +233,7 @@ namespace Atom.SDK.Core.Models
 
         internal double TimeTakenToValidateVPNProperties { get; set; }
 
-        internal double TimeTakenToValidateHostLocallay { get; set; }
+        internal double TimeTakenToValidateHostLocally { get; set; }
 
         internal double TimeTakenToFindRASorOVPNConfiguration { get; set; }
 

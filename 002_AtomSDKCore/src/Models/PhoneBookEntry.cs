@@ -28,7 +28,7 @@ namespace Atom.SDK.Core.Models
         internal PhoneBookEntry(string entryName,
                                    string host,
                                    Protocol protocol,
-                                   bool UseSplitTunneling = false,
+                                   bool useSplitTunneling = false,
                                    Dictionary<string, string> additionalOptions = null)
         {
             EntryName = entryName;
@@ -78,7 +78,7 @@ namespace Atom.SDK.Core.Models
             EntryOptions["ShowMonitorIconInTaskBar"] = "0";
             EntryOptions["CustomAuthKey"] = "0";
             EntryOptions["AuthRestrictions"] = "552";
-            EntryOptions["IpPrioritizeRemote"] = UseSplitTunneling ? "0" : "1";
+            EntryOptions["IpPrioritizeRemote"] = useSplitTunneling ? "0" : "1";
             EntryOptions["IpInterfaceMetric"] = "0";
             EntryOptions["IpHeaderCompression"] = "0";
             EntryOptions["IpAddress"] = "0.0.0.0";

@@ -21,7 +21,7 @@ namespace Atom.SDK.Core.Models
         [JsonProperty("filter_success")]
         internal bool? filter_success { get; set; }
         [JsonIgnore]
-        internal int UDPMulitPort { get; set; }
+        internal int UDPMultiPort { get; set; }
         [JsonProperty("protocol", NullValueHandling = NullValueHandling.Ignore)]
         internal string ProtocolSlug { get { return Atom.Core.Helpers.Extensions.TransformProtocolSlug(_protocolSlug); } set { _protocolSlug = value; } }
         string _protocolSlug;

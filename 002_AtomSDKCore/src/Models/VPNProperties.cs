@@ -14,7 +14,7 @@ namespace Atom.SDK.Core.Models
     public class VPNProperties
     {
         [JsonIgnore]
-        bool _UseOptimation;
+        bool _useOptimization;
         [JsonIgnore]
         bool _useSmartDialing;
         [JsonIgnore]
@@ -32,10 +32,10 @@ namespace Atom.SDK.Core.Models
         int[] DataCenters { get; set; }
         public bool UseOptimization
         {
-            get { return _UseOptimation; }
+            get { return _useOptimization; }
             set
             {
-                _UseOptimation = value;
+                _useOptimization = value;
                 if (value)
                 {
                     UseSmartDialing = false;

@@ -18,7 +18,7 @@ namespace Atom.SDK.Core.Models
             
             return this.Request;
         }
-        public int GetStatusCode(ref int Status)
+        public int GetStatusCode(ref int status)
         {
             try
             {
@@ -28,15 +28,15 @@ namespace Atom.SDK.Core.Models
             }
             catch (WebException ex)
             {
-                return GetStatusCodeFromException(ex, ref Status);
+                return GetStatusCodeFromException(ex, ref status);
             }
             
             
         }
-        private int GetStatusCodeFromException(WebException o, ref int x)
+        private int GetStatusCodeFromException(WebException exception, ref int status)
         {
-            var resp = (HttpWebResponse)o.Response;
-            return resp == null ? 0 : (int)resp.StatusCode;
+            var response = (HttpWebResponse)exception.Response;
+            return response == null ? 0 : (int)response.StatusCode;
         }
     }
 }
