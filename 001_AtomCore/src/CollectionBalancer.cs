@@ -33,13 +33,13 @@ public sealed class CollectionBalancer<K, V>
     /// <summary>
     /// Balance the loads provided based on nb group expected
     /// </summary>
-    /// <param name="objetsWithLoad">The balanced load of each loads</param>
+    /// <param name="objectsWithLoad">The balanced load of each loads</param>
     /// <param name="nbGroupExpected">The number of group expected</param>
     /// <returns>Collection of group with their load affected</returns>
     /// <exception cref="ArgumentOutOfRangeException">throw if nb group expected is not positif</exception>
-    public IEnumerable<GroupLoad<K, V>> BalanceLoad(Dictionary<K, List<V>> objetsWithLoad, int nbGroupExpected)
+    public IEnumerable<GroupLoad<K, V>> BalanceLoad(Dictionary<K, List<V>> objectsWithLoad, int nbGroupExpected)
     {
-        if (objetsWithLoad.IsNullOrEmpty())
+        if (objectsWithLoad.IsNullOrEmpty())
         {
             return [];
         }
@@ -49,7 +49,7 @@ public sealed class CollectionBalancer<K, V>
         }
 
         var groups = InitializeGroups(nbGroupExpected);
-        var objectByLoad = objetsWithLoad.OrderByDescending(i => i.Value.Count).ToArray();
+        var objectByLoad = objectsWithLoad.OrderByDescending(i => i.Value.Count).ToArray();
         foreach (var item in objectByLoad)
         {
             AffectLoadToSmallestGroup(groups, item.Key, item.Value);

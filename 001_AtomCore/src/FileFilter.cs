@@ -7,6 +7,6 @@ namespace Atom.Core
     {
         public const string AllFilter = "All files (*.*)|*.*";
         public const string CsvFilter = "CSV files (*.csv)|*.csv";
-        public const string CsvOuputFilter = "CSV files (*.csv)|*.csv|" + AllFilter;
+        public const string CsvOutputFilter = "CSV files (*.csv)|*.csv|" + AllFilter;
     }
 }

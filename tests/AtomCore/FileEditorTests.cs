@@ -9,7 +9,7 @@ namespace Atom.Tests.AtomCore
     {
         class All : AllFileEditor { public void Init(OpenFileDialog d) => InitializeDialog(d); }
         class Csv : CsvFileEditor { public void Init(OpenFileDialog d) => InitializeDialog(d); }
-        class CsvOutput : CsvFileOuputEditor { public void Init(OpenFileDialog d) => InitializeDialog(d); }
+        class CsvOutput : CsvFileOutputEditor { public void Init(OpenFileDialog d) => InitializeDialog(d); }
 
         [Fact]
         public void Each_editor_sets_its_dialog_filter()
@@ -22,7 +22,7 @@ namespace Atom.Tests.AtomCore
                 new Csv().Init(dialog);
                 Assert.Equal(FileFilter.CsvFilter, dialog.Filter);
                 new CsvOutput().Init(dialog);
-                Assert.Equal(FileFilter.CsvOuputFilter, dialog.Filter);
+                Assert.Equal(FileFilter.CsvOutputFilter, dialog.Filter);
             }
         }
     }

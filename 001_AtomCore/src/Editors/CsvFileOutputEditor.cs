@@ -3,12 +3,12 @@ using System.Windows.Forms.Design;
 
 namespace Atom.Core.Editors
 {
-    public class CsvFileOuputEditor : FileNameEditor
+    public class CsvFileOutputEditor : FileNameEditor
     {
         protected override void InitializeDialog(OpenFileDialog openFileDialog)
         {
             openFileDialog.CheckFileExists = false;
-            openFileDialog.Filter = Atom.Core.FileFilter.CsvOuputFilter;
+            openFileDialog.Filter = Atom.Core.FileFilter.CsvOutputFilter;
         }
     }
 }

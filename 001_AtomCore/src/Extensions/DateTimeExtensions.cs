@@ -2,7 +2,7 @@ using System;
 
 namespace Atom.Core.Extensions
 {
-    public static class DateTimeExtentions
+    public static class DateTimeExtensions
     {
         /// <summary>
         /// Packs a date into one int: minute at bit 25, hour at 19, day at 13, month at 8, years
