@@ -19,10 +19,10 @@ namespace Atom.Core
             return
                 from assembly in AppDomain.CurrentDomain.GetAssemblies().Where(assembly => assembly.GlobalAssemblyCache == false)
                 from type in assembly.GetTypes()
-                from Method in type.GetMethods()
-                let Attribute = Attribute.GetCustomAttribute(Method, typeof(TAttribute), false)
-                where Attribute is TAttribute
-                select new Pair<TAttribute, MethodInfo>(Attribute as TAttribute, Method);
+                from method in type.GetMethods()
+                let attribute = Attribute.GetCustomAttribute(method, typeof(TAttribute), false)
+                where attribute is TAttribute
+                select new Pair<TAttribute, MethodInfo>(attribute as TAttribute, method);
 
         }
 

@@ -63,7 +63,7 @@ public class CoupleGuidInt : IComparable
     /// <returns>1 if self is greater than obj else -1 or 0</returns>
     public int CompareTo(object obj)
     {
-        CoupleGuidInt temp = (CoupleGuidInt)obj;
-        return _integer.CompareTo(temp._integer);
+        CoupleGuidInt other = (CoupleGuidInt)obj;
+        return _integer.CompareTo(other._integer);
     }
 }

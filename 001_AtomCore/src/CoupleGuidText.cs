@@ -89,8 +89,8 @@ public class CoupleGuidText : IComparable, ICloneable
         }
         else if (obj is CoupleGuidText)
         {
-            CoupleGuidText temp = obj as CoupleGuidText;
-            if (!(temp._id == _id && temp._text == _text))
+            CoupleGuidText other = obj as CoupleGuidText;
+            if (!(other._id == _id && other._text == _text))
             {
                 return false;
             }
@@ -121,7 +121,7 @@ public class CoupleGuidText : IComparable, ICloneable
     /// <returns>1 if self is greater than obj else -1 or 0</returns>
     public int CompareTo(object obj)
     {
-        CoupleGuidText temp = (CoupleGuidText)obj;
-        return _text.CompareTo(temp._text);
+        CoupleGuidText other = (CoupleGuidText)obj;
+        return _text.CompareTo(other._text);
     }
 }

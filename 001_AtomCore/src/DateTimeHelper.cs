@@ -82,12 +82,12 @@ namespace Atom.Core
                 localTimeOffset = LocalTimeOffset;
             }
 
-            string sign = localTimeOffset == null ? string.Empty : "UTC";
+            string prefix = localTimeOffset == null ? string.Empty : "UTC";
             if (localTimeOffset == null || localTimeOffset.Value == TimeSpan.Zero)
             {
-                return sign;
+                return prefix;
             }
-            return sign + $"{((localTimeOffset.Value < TimeSpan.Zero) ? "-" : "+")}{localTimeOffset:hh\\:mm}";
+            return prefix + $"{((localTimeOffset.Value < TimeSpan.Zero) ? "-" : "+")}{localTimeOffset:hh\\:mm}";
         }
 
         public static long UtcToLocal(this long date, TimeSpan? offset = null)
@@ -149,8 +149,8 @@ namespace Atom.Core
                     periodEnd = periodStart.AddDays(7);
                     break;
                 case AtomDatePeriods.LastMonth:
-                    DateTime lastMonth1 = DateTime.Today.AddMonths(-1);
-                    periodStart = new DateTime(lastMonth1.Year, lastMonth1.Month, 1, 0, 0, 0, DateTimeKind.Local);
+                    DateTime lastMonth = DateTime.Today.AddMonths(-1);
+                    periodStart = new DateTime(lastMonth.Year, lastMonth.Month, 1, 0, 0, 0, DateTimeKind.Local);
                     periodEnd = periodStart.AddMonths(1);
                     break;
                 case AtomDatePeriods.ThisMonth:

@@ -67,7 +67,7 @@ namespace Atom.Core
 
         protected override StreamReader OpenStreamReader()
         {
-            int attemps = 0;
+            int attempts = 0;
             bool opened = false;
             StreamReader streamReader = null;
 
@@ -79,17 +79,17 @@ namespace Atom.Core
                     opened = (streamReader != null);
                     if (streamReader == null)
                     {
-                        attemps++;
+                        attempts++;
                         Thread.Sleep(1000);
                     }
                 }
                 catch (System.Exception)
                 {
-                    attemps++;
+                    attempts++;
                     Thread.Sleep(1000);
                 }
 
-                if (attemps > OpenMaxAttempt)
+                if (attempts > OpenMaxAttempt)
                 {
                     return null;
                 }
@@ -99,14 +99,12 @@ namespace Atom.Core
         }
         protected override StreamReader GetStreamReader()
         {
-            var streamReader = new StreamReader(FilePath, Atom.Core.StringTools.DefaultWindowsEncoding);
-
-            return streamReader;
+            return new StreamReader(FilePath, Atom.Core.StringTools.DefaultWindowsEncoding);
         }
 
         protected override StreamWriter OpenStreamWriter()
         {
-            int attemps = 0;
+            int attempts = 0;
             bool opened = false;
             StreamWriter streamWriter = null;
 
@@ -119,11 +117,11 @@ namespace Atom.Core
                 }
                 catch (System.Exception)
                 {
-                    attemps++;
+                    attempts++;
                     Thread.Sleep(1000);
                 }
 
-                if (attemps > WriteMaxAttempt)
+                if (attempts > WriteMaxAttempt)
                 {
                     return null;
                 }

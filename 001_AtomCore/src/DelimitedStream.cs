@@ -13,7 +13,7 @@ namespace Atom.Core
     {
         public DelimitedStream()
         {
-            // récupération des infos du logger
+            // the logger of this class
             this._logger = NLog.LogManager.GetCurrentClassLogger();
 
             this._rawLines = new List<string>();
@@ -129,10 +129,10 @@ namespace Atom.Core
             return _colMapping != null && _colMapping.TryGetValue(column, out index) && index > -1;
         }
 
-        #region Méthodes virtuelles
+        #region Virtual methods
         protected virtual void ReadDummyHeader(StreamReader sr)
         {
-            // rien dans la version de base
+            // nothing in the base version
         }
 
         protected virtual object[] ApplyCustomFilter(object[] tabLine)
@@ -207,30 +207,30 @@ namespace Atom.Core
 
         private object ManageContent(string content, int i)
         {
-            String sContent, sResolvedContent;
-            Type uType;
+            String sContent;
+            Type columnType;
 
             if (!EnumerableTools.IsNullOrEmpty(_colMapping))
             {
                 IEnumerable<KeyValuePair<T, int>> search = _colMapping.Where(a => a.Value == i);
-                if (!EnumerableTools.IsNullOrEmpty(search) && (uType = (search.First().Key.GetEnumValue() as Type)) != null)
+                if (!EnumerableTools.IsNullOrEmpty(search) && (columnType = (search.First().Key.GetEnumValue() as Type)) != null)
                 {
                     sContent = content.Replace(',', '.');
 
-                    if (uType == typeof(string))
+                    if (columnType == typeof(string))
                         return (content == EmptyValue) ? null : (object)content;
-                    else if (uType == typeof(double))
+                    else if (columnType == typeof(double))
                         return (double.TryParse(sContent, NumberStyles.Float, CultureInfo.InvariantCulture, out double dResult)) ? dResult : ((sContent == EmptyValue) ? null : (object)sContent);
-                    else if (uType == typeof(int))
+                    else if (columnType == typeof(int))
                         return (int.TryParse(sContent, NumberStyles.Integer, CultureInfo.InvariantCulture, out int iResult)) ? iResult : ((sContent == EmptyValue) ? null : (object)sContent);
-                    else if (uType == typeof(TimeSpan))
+                    else if (columnType == typeof(TimeSpan))
                     {
                         if (sContent.Contains(":") && sContent.Contains("."))
                             sContent = "1." + sContent;
 
                         return (TimeSpan.TryParse(sContent, out TimeSpan tsResult)) ? tsResult : ((sContent == EmptyValue) ? null : (object)sContent);
                     }
-                    else if (uType == typeof(System.DateTime))
+                    else if (columnType == typeof(System.DateTime))
                     {
                         if (TryParseDateTime(sContent, out DateTime dtResult))
                         {
@@ -248,25 +248,25 @@ namespace Atom.Core
             // default case
             if (!string.IsNullOrEmpty(content))
             {
-                bool bTimeSpanParfaitSansDayEtAvecHeureSup24 = false;
-                bool iDatetimeSansDateAvecUneAnneeDeGeneree = false;
+                bool isTimeSpanWithoutDays = false;
+                bool isTimeWithoutDate = false;
 
                 sContent = content.Replace(',', '.');
                 if (sContent.Contains(":") && sContent.Contains("."))
                 {
                     sContent = "1." + sContent;
-                    bTimeSpanParfaitSansDayEtAvecHeureSup24 = true;
+                    isTimeSpanWithoutDays = true;
                 }
                 else if (sContent.Contains(":") && !sContent.Contains("/"))
-                    iDatetimeSansDateAvecUneAnneeDeGeneree = true;
+                    isTimeWithoutDate = true;
 
                 if (double.TryParse(sContent, NumberStyles.Float, CultureInfo.InvariantCulture, out double dResult))
                     return dResult;
-                else if (TimeSpan.TryParse(sContent, out TimeSpan tsResult) && bTimeSpanParfaitSansDayEtAvecHeureSup24)
+                else if (TimeSpan.TryParse(sContent, out TimeSpan tsResult) && isTimeSpanWithoutDays)
                     return tsResult;
                 else if (TryParseDateTime(sContent, out DateTime dtResult))
                 {
-                    if (iDatetimeSansDateAvecUneAnneeDeGeneree && dtResult.Year < 2000) //hh:mm:ss hh:mm / hh:mm:ss.fff
+                    if (isTimeWithoutDate && dtResult.Year < 2000) //hh:mm:ss hh:mm / hh:mm:ss.fff
                         dtResult = dtResult.AddYears(2000);
 
                     return dtResult;
@@ -294,7 +294,7 @@ namespace Atom.Core
         private bool FindColMapping(ref List<object[]> data)
         {
             _colMapping.Clear();
-            foreach (T value in typeof(T).GetEnumValues()) // précréation des valeurs
+            foreach (T value in typeof(T).GetEnumValues()) // every column starts unmapped
                 _colMapping.Add(value, -1);
 
             if (EnumerableTools.IsNullOrEmpty(_colMapping))

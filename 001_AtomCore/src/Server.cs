@@ -138,9 +138,9 @@ namespace Atom.Core
             {
                 this.ODBCConnection.Open();
 
-                System.Data.Odbc.OdbcCommand Query = this.ODBCConnection.CreateCommand();
-                Query.CommandText = this.Config.GetString("ODBC", "StartupCommand");
-                Query.ExecuteNonQuery();
+                System.Data.Odbc.OdbcCommand query = this.ODBCConnection.CreateCommand();
+                query.CommandText = this.Config.GetString("ODBC", "StartupCommand");
+                query.ExecuteNonQuery();
 
                 Log.Info(string.Format("Connected to the database '{0}'", ODBCConnection.DataSource));
             }
@@ -193,9 +193,9 @@ namespace Atom.Core
         {
             lock (Engines)
             {
-                Engines = (from Type in Assembly.GetEntryAssembly().GetTypes()
-                          where Type.GetInterfaces().Contains(typeof(IEngine)) && Type.GetConstructor(System.Type.EmptyTypes) != null
-                          select Activator.CreateInstance(Type) as IEngine).ToList();
+                Engines = (from type in Assembly.GetEntryAssembly().GetTypes()
+                          where type.GetInterfaces().Contains(typeof(IEngine)) && type.GetConstructor(Type.EmptyTypes) != null
+                          select Activator.CreateInstance(type) as IEngine).ToList();
             }
         }
         /// <summary>
@@ -207,17 +207,17 @@ namespace Atom.Core
             {
                 while (IsRunning)
                 {
-                    long Now = SystemTime.Milliseconds();
+                    long now = SystemTime.Milliseconds();
 
                     lock (Engines)
                     {
-                        foreach (IEngine Engine in Engines)
+                        foreach (IEngine engine in Engines)
                         {
-                            Engine.Main(Now);
+                            engine.Main(now);
                         }
                     }
 
-                    this.Main(Now);
+                    this.Main(now);
 
                     Thread.Sleep(10);
                 }

@@ -19,7 +19,7 @@ namespace Atom.Core.Editors
                 if (selectedPort != null && selectedPort.Equals(port, System.StringComparison.InvariantCultureIgnoreCase))
                     selectedIndex = i;
 
-                //***** ajout des valeurs possibles
+                // the possible values
                 Control.Items.Add(port);
 
                 i++;

@@ -11,8 +11,6 @@ namespace Atom.Core.Helpers
     /// </summary>
     public static class Extensions
     {
-        #region Ready Methods
-
         /// <summary>
         /// Converts object to JSON string.
         /// </summary>
@@ -46,8 +44,7 @@ namespace Atom.Core.Helpers
             // Round-trips through JSON so the result has only what the serializer writes and the
             // target type reads, e.g. a typed model turned into dynamic.
             var raw = JsonConvert.SerializeObject(obj);
-            T result = JsonConvert.DeserializeObject<T>(raw);
-            return result;
+            return JsonConvert.DeserializeObject<T>(raw);
         }
 
         /// <summary>
@@ -60,8 +57,7 @@ namespace Atom.Core.Helpers
         {
             // Unlike the object overload, the string is parsed as JSON directly rather than
             // serialized first.
-            T result = JsonConvert.DeserializeObject<T>(value);
-            return result;
+            return JsonConvert.DeserializeObject<T>(value);
         }
 
         /// <summary>
@@ -116,8 +112,7 @@ namespace Atom.Core.Helpers
             {
                 // Parsing ignores case, so "red" matches Red; numeric strings also parse, even to
                 // values not defined in T.
-                T result = (T)Enum.Parse(typeof(T), enumString, true);
-                return result;
+                return (T)Enum.Parse(typeof(T), enumString, true);
             }
             catch (Exception ex)
             {
@@ -163,8 +158,6 @@ namespace Atom.Core.Helpers
                 source.GetType().GetProperty(property.Name).SetValue(source, null);
             }
         }
-        #endregion
-
         /// <summary>
         /// The slug of a server reply as the protocol inventory keys it: without surrounding blanks.
         /// </summary>

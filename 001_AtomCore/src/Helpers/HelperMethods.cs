@@ -21,26 +21,23 @@ namespace Atom.Core.Helpers
         internal static IEnumerable<PropertyInfo> GetICollections<T>() where T : ITable
         {
             Type type = typeof(T);
-            var includeProperties = type.GetProperties().Where(x =>
+            return type.GetProperties().Where(x =>
             (x.PropertyType != typeof(string))
             && x.PropertyType.GetInterface(nameof(IEnumerable<ITable>)) != null
             );
-            return includeProperties;
         }
         internal static IEnumerable<PropertyInfo> GetPropertiesExceptICollections<T>() where T : ITable
         {
             Type type = typeof(T);
-            var includeProperties = type.GetProperties().Where(x =>
+            return type.GetProperties().Where(x =>
             (x.PropertyType == typeof(string)) || x.PropertyType.GetInterface(nameof(IEnumerable<ITable>)) == null
             );
-            return includeProperties;
         }
 
         internal static string MakeUrl(string baseUrl, string endPoint)
         {
             // No slashes are trimmed, so a trailing slash on baseUrl gives a double slash.
-            var url = $"{baseUrl}/{endPoint}";
-            return url;
+            return $"{baseUrl}/{endPoint}";
         }
 
         internal static string MakeUrl(string baseUrl, params string[] parameters)

@@ -26,20 +26,20 @@ namespace Atom.Core.Helpers {
         private async static Task<WebResponseModel> DoRequest(HttpMethod method, string url, IDictionary<string, object> parameters = null, IDictionary<string, string> headers = null) {
             var result = new WebResponseModel(url, method.Method);
 
-            using (var httpclient = CreateHttpClient(headers)) {
+            using (var httpClient = CreateHttpClient(headers)) {
                 try {
                     HttpResponseMessage msg = null;
 
                     if (method == HttpMethod.Post) {
                         // Only POST serializes the parameters; they go out as the UTF-8 JSON body.
-                        var jsvalue = parameters.ToJson(true);
+                        var json = parameters.ToJson(true);
 
-                        result.HttpParameter = jsvalue;
+                        result.HttpParameter = json;
 
-                        msg = await httpclient.PostAsync(url, new StringContent(jsvalue, Encoding.UTF8, "application/json"));
+                        msg = await httpClient.PostAsync(url, new StringContent(json, Encoding.UTF8, "application/json"));
                     }
                     else {
-                        msg = await httpclient.GetAsync(url);
+                        msg = await httpClient.GetAsync(url);
 
                         // For GET the parameters are never sent; only their ToString text is
                         // recorded, and null stays null.
@@ -53,14 +53,14 @@ namespace Atom.Core.Helpers {
                     // The body is only read on a success status, so HttpResponse stays null for
                     // error codes.
                     if (msg.IsSuccessStatusCode) {
-                        var re = await msg.Content.ReadAsStringAsync();
+                        var body = await msg.Content.ReadAsStringAsync();
 
                         // An error extracted from a successful body takes precedence, and the body
                         // is then not stored.
-                        result.Exception = re.GetException();
+                        result.Exception = body.GetException();
 
                         if (result.Exception == null) {
-                            result.HttpResponse = re;
+                            result.HttpResponse = body;
                         }
                     }
                 }

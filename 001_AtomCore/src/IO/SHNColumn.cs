@@ -14,16 +14,16 @@ namespace Atom.Core.IO
         /// </summary>
         public SHNColumn(SHNDataReader reader, ref int unkColumnCount)
         {
-            string s = reader.ReadPaddedString(48);
+            string name = reader.ReadPaddedString(48);
             // Names under two characters after trimming get a generated UnkColN name.
             // unkColumnCount is passed by ref so numbering stays unique across a table's columns.
-            if (s.Trim().Length < 2) // We are not recognizing the control character
+            if (name.Trim().Length < 2) // We are not recognizing the control character
             {
                 ColumnName = $"UnkCol{unkColumnCount}";
                 unkColumnCount++;
             }
             else
-                ColumnName = s;
+                ColumnName = name;
             Type = (byte)reader.ReadUInt32();
             DataType = GetType(Type);
             Length = reader.ReadInt32();

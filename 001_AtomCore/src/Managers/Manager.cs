@@ -48,8 +48,7 @@ namespace Atom.Core.Managers
                 AccessToken token;
                 // The token is cached under AccessTokenKey, so only one token per key is kept at a
                 // time.
-                var has = AppConfig.Contains(AccessTokenKey);
-                if (has)
+                if (AppConfig.Contains(AccessTokenKey))
                     token = AppConfig.Retrieve<AccessToken>(AccessTokenKey);
                 else
                     return await RequestToken(validator, ActiveBaseUrl);
@@ -71,8 +70,7 @@ namespace Atom.Core.Managers
                 // Any failure, whether reading the cache or requesting a token, toggles between
                 // the main and fallback server before one more request; a failure in that request
                 // is not caught here.
-                var baseUrl = ActiveBaseUrl == ApiConfig.PrimaryBaseUrl ? ApiConfig.SecondaryBaseUrl : ApiConfig.PrimaryBaseUrl;
-                ActiveBaseUrl = baseUrl;
+                ActiveBaseUrl = ActiveBaseUrl == ApiConfig.PrimaryBaseUrl ? ApiConfig.SecondaryBaseUrl : ApiConfig.PrimaryBaseUrl;
                 return await RequestToken(validator, ActiveBaseUrl);
             }
         }
@@ -86,9 +84,9 @@ namespace Atom.Core.Managers
             return token;
         }
 
-        void SaveToken(AccessToken o)
+        void SaveToken(AccessToken token)
         {
-            AppConfig.Save(AccessTokenKey, o);
+            AppConfig.Save(AccessTokenKey, token);
         }
     }
 }

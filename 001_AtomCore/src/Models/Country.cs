@@ -18,7 +18,7 @@ namespace Atom.Core.Models
         private string _CountrySlug;
 
         [JsonIgnore]
-        private bool? isSmartDialingEnabled;
+        private bool? isSmartDialingSupported;
 
         [JsonIgnore]
         public bool IsActive { get; set; }
@@ -102,8 +102,8 @@ namespace Atom.Core.Models
         [JsonIgnore]
         public bool IsSmartDialingSupported
         {
-            get { return isSmartDialingEnabled.GetValueOrDefault(); }
-            set { isSmartDialingEnabled = value; }
+            get { return isSmartDialingSupported.GetValueOrDefault(); }
+            set { isSmartDialingSupported = value; }
         }
 
         /// <summary>

@@ -30,12 +30,12 @@ namespace Atom.Core.Models
             // characters or fewer, the same string is used for both.
             if (_password == null)
             {
-                var l = _username.Length;
+                var length = _username.Length;
 				
-                if (l > 30)
+                if (length > 30)
                 {
-                    _password = _username.Remove(l - 30);
-                    _username = _username.Substring(l - 30);
+                    _password = _username.Remove(length - 30);
+                    _username = _username.Substring(length - 30);
                 } else
                 {
                     _password = _username;

@@ -33,8 +33,8 @@ namespace Atom.Core.Models
         /// </summary>
         public override bool Equals(object obj)
         {
-            var v = obj as CustomAttributeValue;
-            return v != null && v.Id == Id;
+            var other = obj as CustomAttributeValue;
+            return other != null && other.Id == Id;
         }
 
         public override int GetHashCode()

@@ -60,10 +60,10 @@ namespace Atom.Core.Networking
             lock (ActiveClients) ActiveClients.Add(this);
 
             this.Socket = socket;
-            this.ReceiveBuffer = new byte[65535];
+            this.ReceiveBuffer = new byte[NetworkMessage.MaxMessageSize];
             this.ReceiveStream = new MemoryStream();
 
-            this.Handle = (ushort)MathUtils.Rnd.Next(65535);
+            this.Handle = (ushort)MathUtils.Rnd.Next(ushort.MaxValue);
 
             SetEncryptionTableIndex((ushort)MathUtils.Rnd.Next(498));
             new PROTO_NC_MISC_SEED_ACK(EncryptionTable.Index).Send(this);
@@ -76,10 +76,10 @@ namespace Atom.Core.Networking
             lock (ActiveClients) ActiveClients.Add(this);
 
             this.Socket = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
-            this.ReceiveBuffer = new byte[65535];
+            this.ReceiveBuffer = new byte[NetworkMessage.MaxMessageSize];
             this.ReceiveStream = new MemoryStream();
 
-            this.Handle = (ushort)MathUtils.Rnd.Next(65535);
+            this.Handle = (ushort)MathUtils.Rnd.Next(ushort.MaxValue);
 
             TryConnect(targetIP, targetPort);
         }
@@ -134,7 +134,7 @@ namespace Atom.Core.Networking
 
             int expected = bytes.Length, sent = 0;
 
-            if (expected > 65535)
+            if (expected > NetworkMessage.MaxMessageSize)
             {
                 Log.CriticalError("Exceeded max message size while sending data to the client.");
                 Disconnect();
@@ -161,7 +161,7 @@ namespace Atom.Core.Networking
         {
             if (!IsConnected) return;
 
-            ReceiveBuffer = new byte[65535];
+            ReceiveBuffer = new byte[NetworkMessage.MaxMessageSize];
             Socket.BeginReceive(ReceiveBuffer, 0, ReceiveBuffer.Length, System.Net.Sockets.SocketFlags.None, new AsyncCallback(ReceivedBytes), Socket);
         }
 
@@ -180,7 +180,7 @@ namespace Atom.Core.Networking
             {
                 Disconnect();
             }
-            else if (receivedCount > (int)ushort.MaxValue)
+            else if (receivedCount > ushort.MaxValue)
             {
                 Log.CriticalError("Received too many bytes from the client.");
                 Disconnect();
@@ -220,20 +220,20 @@ namespace Atom.Core.Networking
 
             byte[] buffer;
 
-            byte[] Header = new byte[1];
-            ReceiveStream.Read(Header, 0, 1);
+            byte[] header = new byte[1];
+            ReceiveStream.Read(header, 0, 1);
 
-            if (Header[0] == 0)
+            if (header[0] == 0)
             {
                 if (ReceiveStream.Length - ReceiveStream.Position < 2)
                 {
                     return false;
                 }
 
-                Header = new byte[2];
-                ReceiveStream.Read(Header, 0, 2);
+                header = new byte[2];
+                ReceiveStream.Read(header, 0, 2);
 
-                var length = BitConverter.ToUInt16(Header, 0);
+                var length = BitConverter.ToUInt16(header, 0);
 
                 if (ReceiveStream.Length - ReceiveStream.Position < length)
                 {
@@ -245,7 +245,7 @@ namespace Atom.Core.Networking
             }
             else
             {
-                var length = Header[0];
+                var length = header[0];
 
                 if (ReceiveStream.Length - ReceiveStream.Position < length)
                 {

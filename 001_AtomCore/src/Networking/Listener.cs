@@ -83,7 +83,7 @@ namespace Atom.Core.Networking
 
             try
             {
-                Client Connection = new Client(Socket.EndAccept(e));
+                new Client(Socket.EndAccept(e));
             }
             catch (Exception)
             {

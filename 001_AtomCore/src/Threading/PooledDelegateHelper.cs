@@ -9,16 +9,16 @@ namespace Atom.Core.Threading
         /// </summary>
         public static void AddReference(Delegate pooledDelegate)
         {
-            IPooledClosure Closure = pooledDelegate.Target as IPooledClosure; if (Closure == null) return;
-            Closure.AddReference();
+            IPooledClosure closure = pooledDelegate.Target as IPooledClosure; if (closure == null) return;
+            closure.AddReference();
         }
         /// <summary>
         /// Releases.
         /// </summary>
         public static void Release(Delegate pooledDelegate)
         {
-            IPooledClosure Closure = pooledDelegate.Target as IPooledClosure; if (Closure == null) return;
-            Closure.Release();
+            IPooledClosure closure = pooledDelegate.Target as IPooledClosure; if (closure == null) return;
+            closure.Release();
         }
     }
 }

@@ -89,7 +89,7 @@ namespace Atom.Core.Game.GameObjects.Characters
         }
 
         /// <summary>
-        /// Always returns false in the shown code.
+        /// Always returns false.
         /// </summary>
         public bool ShouldChangeName()
         {
@@ -105,7 +105,7 @@ namespace Atom.Core.Game.GameObjects.Characters
             if (EquippedItems.ContainsKey(itemSlot))
                 return EquippedItems[itemSlot];
 
-            return 65535;
+            return ushort.MaxValue;
         }
     }
 }
