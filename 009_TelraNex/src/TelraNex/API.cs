@@ -502,7 +502,7 @@ namespace TelraNex
 		// API FUNCTIONS
 		// ===============================================
 		public async Task<JObject> LogBandwidthUsageAsync(
-		long bytesTotal
+			long bytesTotal
 		)
 		{
 			var data =
@@ -517,8 +517,8 @@ namespace TelraNex
 			);
 		}
 		public async Task<JObject> QuickConnectAsync(
-	string deviceId
-)
+			string deviceId
+		)
 		{
 			var data =
 				new Dictionary<string, object>
@@ -552,10 +552,9 @@ namespace TelraNex
 			);
 		}
 
-		public async Task<JObject>
-ToggleFavouriteCityAsync(
-	int locationId
-)
+		public async Task<JObject> ToggleFavouriteCityAsync(
+			int locationId
+		)
 		{
 			var data =
 				new Dictionary<string, object>
@@ -697,13 +696,12 @@ ToggleFavouriteCityAsync(
 			string redirectUri
 		)
 		{
-			var data = new
-Dictionary<string, object>
-{
-	["sso_code"] = ssoCode ?? "",
-	["redirect_uri"] =
-		redirectUri ?? ""
-};
+			var data = new Dictionary<string, object>
+			{
+				["sso_code"] = ssoCode ?? "",
+				["redirect_uri"] =
+					redirectUri ?? ""
+			};
 
 			var result =
 				await PostAsync(

@@ -32,9 +32,9 @@ namespace TelraNex
             this.currentWindow = window;
         }
 
-        public void setMainWindow(MainWindow mW)
+        public void setMainWindow(MainWindow mainWindow)
         {
-            this.currentWindow = mW;
+            this.currentWindow = mainWindow;
         }
 
 
@@ -86,51 +86,51 @@ namespace TelraNex
 
 
 
-                        case "settings-update":
+                case "settings-update":
 
-                            configManager.SetValue(data["section"].ToString(), data["key"].ToString(), data["value"].ToString());
+                    configManager.SetValue(data["section"].ToString(), data["key"].ToString(), data["value"].ToString());
 
-                            VPNManager.debug("Config update: " + data["section"].ToString() + " " + data["key"].ToString() + " " + data["value"].ToString());
-
-
-                            //Special keys
-                            if (data["key"].ToString() == "StartOnBoot")
-                            {
-                                var enableStartup = data["value"].ToString() == "1";
-                                app.SetStartupLaunch(enableStartup);
-                            }
-                            //Send it off
-                            configManager.SendToApp();
-
-                            break;
-
-                        case "settings-tunnel-pick":
-                                var filePath = await app.PickExecutableFileAsync();
-                                // Use selected file path in your application
-                                if (filePath != null)
-                                {
-                                    configManager.SetValue("TunnelApps", "Apps", (configManager.GetValue("TunnelApps", "Apps") + ";" + filePath).Trim(';'));
-                                     
-                                }
-                                //Send it off
-                                configManager.SendToApp();
-                                Instance.ExecuteJavaScript("$settings.renderTunnelApps(); $settings.updateDependentRows();");
-                        break;
-
-                        case "settings-tunnel-remove":
-                            configManager.DeleteValue("TunnelApps", "Apps", data["exe"].ToString());
-                            configManager.SendToApp();
-                            Instance.ExecuteJavaScript("$settings.renderTunnelApps(); $settings.updateDependentRows();");
-                        break;
+                    VPNManager.debug("Config update: " + data["section"].ToString() + " " + data["key"].ToString() + " " + data["value"].ToString());
 
 
-                    
-        case "vpn-quick-connect":
+                    //Special keys
+                    if (data["key"].ToString() == "StartOnBoot")
+                    {
+                        var enableStartup = data["value"].ToString() == "1";
+                        app.SetStartupLaunch(enableStartup);
+                    }
+                    //Send it off
+                    configManager.SendToApp();
+
+                    break;
+
+                case "settings-tunnel-pick":
+                    var filePath = await app.PickExecutableFileAsync();
+                    // A picked executable joins the split-tunnel apps
+                    if (filePath != null)
+                    {
+                        configManager.SetValue("TunnelApps", "Apps", (configManager.GetValue("TunnelApps", "Apps") + ";" + filePath).Trim(';'));
+
+                    }
+                    //Send it off
+                    configManager.SendToApp();
+                    Instance.ExecuteJavaScript("$settings.renderTunnelApps(); $settings.updateDependentRows();");
+                    break;
+
+                case "settings-tunnel-remove":
+                    configManager.DeleteValue("TunnelApps", "Apps", data["exe"].ToString());
+                    configManager.SendToApp();
+                    Instance.ExecuteJavaScript("$settings.renderTunnelApps(); $settings.updateDependentRows();");
+                    break;
+
+
+
+                case "vpn-quick-connect":
                     if (data["provider"].ToString() == "telranex")
                     {
                         vpnManager.quickConnectTelraNex();
                     }
-                    else //OpenVPN
+                    else // Atom
                     {
                         vpnManager.quickConnect();
                     }
@@ -141,7 +141,7 @@ namespace TelraNex
                     {
                         vpnManager.connectLocationTelraNex(Convert.ToInt32(data["location_id"].ToString()), data["protocol"].ToString());
                     }
-                    else //OpenVPN
+                    else // Atom
                     {
                         vpnManager.connectLocation(Convert.ToInt32(data["location_id"].ToString()), data["protocol"].ToString());
                     }
@@ -162,11 +162,11 @@ namespace TelraNex
                     break;
 
 
-                     
+
                 case "fave-toggle":
                     int id = Convert.ToInt32(data["location_id"].ToString());
-                    var api1 = new TelraNexApi(null, null);
-                    await api1.ToggleFavouriteCityAsync(id);
+                    var api = new TelraNexApi(null, null);
+                    await api.ToggleFavouriteCityAsync(id);
                     break;
 
                 case "auth-google":
@@ -183,7 +183,7 @@ namespace TelraNex
                     HandlePromoCheckAsync();
                     break;
 
-                    default:
+                default:
                     System.Windows.MessageBox.Show($"Unknown action: {action}");
                     break;
 
@@ -209,7 +209,7 @@ namespace TelraNex
 
         // Fetch active promotion from the SDK and forward to the webview.
         // Response shape: $promoModal.receive(payload) where payload is the ToJson dict for a single active promo, or null.
-        private async System.Threading.Tasks.Task HandlePromoCheckAsync()
+        private async Task HandlePromoCheckAsync()
         {
             try
             {
@@ -232,7 +232,7 @@ namespace TelraNex
                 var payloadJson = body.ToString(Formatting.None);
                 Instance.ExecuteJavaScript($"$promoModal.receive({payloadJson});");
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 VPNManager.debug($"Promo check failed: {ex.Message}");
                 Instance.ExecuteJavaScript("$promoModal.receive(null);");
