@@ -44,9 +44,9 @@ public class NotificationManager
     {
     }
 
-    public void SetMainWindow(MainWindow mW)
+    public void SetMainWindow(MainWindow mainWindow)
     {
-        this.mainWindow = mW;
+        this.mainWindow = mainWindow;
     }
 
     public void InitializeTrayIcon()
@@ -63,10 +63,10 @@ public class NotificationManager
         greenTaskbarOverlay = LoadTaskbarOverlay("status-dot-green.png");
 
         // Install TaskbarItemInfo on the MainWindow if it's not there already
-        var mW = GetMainWindow();
-        if (mW != null && mW.TaskbarItemInfo == null)
+        var window = GetMainWindow();
+        if (window != null && window.TaskbarItemInfo == null)
         {
-            mW.TaskbarItemInfo = new TaskbarItemInfo();
+            window.TaskbarItemInfo = new TaskbarItemInfo();
         }
 
         // Create a new notification area icon
@@ -80,11 +80,11 @@ public class NotificationManager
         // Create the context menu
         contextMenu = new Forms.ContextMenuStrip();
 
-        Forms.ToolStripLabel withFont = new Forms.ToolStripLabel("TelraNex")
+        Forms.ToolStripLabel title = new Forms.ToolStripLabel("TelraNex")
         {
             Font = new Font("Arial", 9, System.Drawing.FontStyle.Bold) 
         };
-        contextMenu.Items.Add(withFont);
+        contextMenu.Items.Add(title);
         contextMenu.Items.Add(new Forms.ToolStripSeparator());
         contextMenu.Items.Add("Quick Connect", null, (sender, e) => { QuickConnect(); });
         contextMenu.Items.Add(new Forms.ToolStripMenuItem("Disconnect", null, (sender, e) => { DisconnectVpn(); }) { Enabled = false });
@@ -115,11 +115,11 @@ public class NotificationManager
     private Icon LoadTrayIcon(string fileName)
     {
         string resourceName = "TelraNex.Resources." + fileName;
-        Stream strm = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
-        if (strm == null)
+        Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
+        if (stream == null)
             throw new FileNotFoundException("Embedded tray icon not found: " + resourceName);
-        using (strm)
-        using (Icon icon = new Icon(strm))
+        using (stream)
+        using (Icon icon = new Icon(stream))
         {
             return (Icon)icon.Clone();
         }
@@ -131,15 +131,15 @@ public class NotificationManager
     private ImageSource LoadTaskbarOverlay(string fileName)
     {
         string resourceName = "TelraNex.Resources." + fileName;
-        using (Stream strm = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
+        using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
         {
-            if (strm == null)
+            if (stream == null)
                 throw new FileNotFoundException("Embedded taskbar overlay not found: " + resourceName);
 
             BitmapImage img = new BitmapImage();
             img.BeginInit();
             img.CacheOption = BitmapCacheOption.OnLoad;
-            img.StreamSource = strm;
+            img.StreamSource = stream;
             img.EndInit();
             img.Freeze();
             return img;
@@ -148,15 +148,15 @@ public class NotificationManager
 
     private void SetTaskbarOverlay(ImageSource overlay)
     {
-        var mW = GetMainWindow();
-        if (mW == null) return;
+        var window = GetMainWindow();
+        if (window == null) return;
 
-        if (mW.TaskbarItemInfo == null)
+        if (window.TaskbarItemInfo == null)
         {
-            mW.TaskbarItemInfo = new TaskbarItemInfo();
+            window.TaskbarItemInfo = new TaskbarItemInfo();
         }
 
-        mW.TaskbarItemInfo.Overlay = overlay;
+        window.TaskbarItemInfo.Overlay = overlay;
     }
 
     /// <summary>
@@ -282,7 +282,7 @@ public class NotificationManager
     {
         if (e.Button == Forms.MouseButtons.Left)
         {
-            // De Minimaliseren van het venster en op de voorgrond plaatsen
+            // Restore a minimized window and bring it to the front
             if ((app.mainWindow.WindowState == WindowState.Minimized))
                 app.mainWindow.WindowState = WindowState.Normal;
             app.mainWindow.Show();

@@ -183,8 +183,8 @@ public class VPNManager
 
         stopSdkLoadTimer();
 
-        int timeStarted = Convert.ToInt32((DateTime.Now - startTime).TotalSeconds);
-        debug("Initialized! took " + timeStarted + " seconds");
+        int secondsTaken = Convert.ToInt32((DateTime.Now - startTime).TotalSeconds);
+        debug("Initialized! took " + secondsTaken + " seconds");
         AtomSDKLoaded = true;
 
         forceDisconnectVPN();
@@ -243,9 +243,7 @@ public class VPNManager
 
     public void setCredentials(string username, string password)
     {
-        Credentials creds = new Credentials(username, password);
-
-        atomManagerInstance.Credentials = creds;
+        atomManagerInstance.Credentials = new Credentials(username, password);
 
         // Handle autoconnect
         if (((App)App.Current).ConfigManager.GetValue("AppSettings", "AutoConnect") == "1")
@@ -377,7 +375,7 @@ public class VPNManager
             completeConnectCommand();
 
             int apiCode = ex.ApiError?.code ?? 0;
-            debug("TelraNex Quick Connect API Error " + apiCode + ": " + TelraNexApi.Msg(ex.ApiError));
+            debug("TelraNex Connect Location API Error " + apiCode + ": " + TelraNexApi.Msg(ex.ApiError));
 
             if (apiCode == 12001)
             {
@@ -448,10 +446,10 @@ public class VPNManager
 
             connectVPN(props, commandVersion);
         }
-        catch (Exception qe)
+        catch (Exception ex)
         {
             completeConnectCommand();
-            debug("Quick Connect Error: " + qe.Message);
+            debug("Quick Connect Error: " + ex.Message);
             showVpnError("Connection error");
             updateVpnUiState("disconnected");
         }
@@ -489,10 +487,10 @@ public class VPNManager
 
             connectVPN(vpnProperties, commandVersion);
         }
-        catch (Exception ce)
+        catch (Exception ex)
         {
             completeConnectCommand();
-            debug("Connect Location Error: " + ce.Message);
+            debug("Connect Location Error: " + ex.Message);
             showVpnError("Connection error");
             updateVpnUiState("disconnected");
         }
@@ -543,10 +541,10 @@ public class VPNManager
             // Connect
             atomManagerInstance.Connect(vpnProperties);
         }
-        catch (Exception ec)
+        catch (Exception ex)
         {
             completeConnectCommand();
-            debug("Connect VPN Error: " + ec.Message);
+            debug("Connect VPN Error: " + ex.Message);
             showVpnError("Connection error");
             updateVpnUiState("disconnected");
         }
@@ -1100,10 +1098,10 @@ public class VPNManager
     private void AtomManagerInstance_Redialing(object sender, Atom.SDK.Core.ErrorEventArgs e)
     {
         System.Threading.Interlocked.Increment(ref _vpnStateVersion);
-        string s = e?.Exception?.ErrorCode.ToString() ?? "";
+        string errorCode = e?.Exception?.ErrorCode.ToString() ?? "";
         string msg = e?.Exception?.ErrorMessage ?? "";
 
-        debug("redialing: " + s + ": " + msg);
+        debug("redialing: " + errorCode + ": " + msg);
         notificationManager.ShowNotification("TelraNex", "Attempting to reconnect", 2000);
         updateVpnUiState("connecting");
     }

@@ -37,9 +37,7 @@ namespace TelraNex
         public static string GetUserAgent()
         {
             string osVersion = Environment.OSVersion.Version.ToString();
-            string client="TelraNex Desktop/" + GetCurrentVersion() + " (Windows " + osVersion + ")";
-
-            return client;
+            return "TelraNex Desktop/" + GetCurrentVersion() + " (Windows " + osVersion + ")";
         }
 
         public static string GetCurrentVersion()

@@ -19,25 +19,25 @@ namespace TelraNex
         public MemoryStream getAssetStream()
         {
             string resourceName = "TelraNex.Assets." + this.assetPath.TrimStart('/');
-            using (Stream strm = typeof(AssetManager).Assembly.GetManifestResourceStream(resourceName))
+            using (Stream stream = typeof(AssetManager).Assembly.GetManifestResourceStream(resourceName))
             {
-                if (strm == null)
+                if (stream == null)
                     return null;
                 var memory = new MemoryStream();
-                strm.CopyTo(memory);
+                stream.CopyTo(memory);
                 memory.Position = 0;
                 return memory;
             }
         }
         public Icon getIconAsset()
         {
-            using (MemoryStream strm = getAssetStream())
-                return strm == null ? null : new Icon(strm);
+            using (MemoryStream stream = getAssetStream())
+                return stream == null ? null : new Icon(stream);
         }
         public byte[] getBinaryAsset()
         {
-            using (MemoryStream strm = getAssetStream())
-                return strm?.ToArray() ?? Array.Empty<byte>();
+            using (MemoryStream stream = getAssetStream())
+                return stream?.ToArray() ?? Array.Empty<byte>();
         }
         public string getTextAsset()
         {

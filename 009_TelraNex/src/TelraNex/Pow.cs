@@ -108,9 +108,9 @@ namespace TelraNex
             public long Tries { get; set; }
         }
 
-        private static PowSolveResult SolvePowFast(JObject ch, int nonceLen, int maxMillis)
+        private static PowSolveResult SolvePowFast(JObject challenge, int nonceLen, int maxMillis)
         {
-            byte[] msgBytes = Base64UrlDecode(ch.Value<string>("challenge") ?? "");
+            byte[] msgBytes = Base64UrlDecode(challenge.Value<string>("challenge") ?? "");
             int nonceBytesLen = Math.Max(8, Math.Min(24, nonceLen));
             int messageLength = msgBytes.Length + nonceBytesLen;
 
@@ -118,11 +118,11 @@ namespace TelraNex
             if (messageLength >= 56)
                 throw new Exception("pow_message_too_long");
 
-            int bits = ch.Value<int?>("difficultyBits") ?? 0;
+            int bits = challenge.Value<int?>("difficultyBits") ?? 0;
 
             // Full input buffer: message then nonce (whose last 4 bytes are the counter)
-            byte[] tmp = new byte[messageLength];
-            Buffer.BlockCopy(msgBytes, 0, tmp, 0, msgBytes.Length);
+            byte[] input = new byte[messageLength];
+            Buffer.BlockCopy(msgBytes, 0, input, 0, msgBytes.Length);
             int nonceOffset = msgBytes.Length;
 
             byte[] nonce = new byte[nonceBytesLen];
@@ -130,19 +130,19 @@ namespace TelraNex
                 rng.GetBytes(nonce);
 
             WriteUInt32BE(nonce, nonceBytesLen - 4, 0);
-            Buffer.BlockCopy(nonce, 0, tmp, nonceOffset, nonceBytesLen);
+            Buffer.BlockCopy(nonce, 0, input, nonceOffset, nonceBytesLen);
 
             var sw             = Stopwatch.StartNew();
             double serverStart = 0;
 
-            if (ch["server_time"] != null && ch["server_time"].Type != JTokenType.Null)
-                serverStart = ch.Value<double>("server_time") * 1000;
+            if (challenge["server_time"] != null && challenge["server_time"].Type != JTokenType.Null)
+                serverStart = challenge.Value<double>("server_time") * 1000;
 
             Func<double> clientNow = () => serverStart > 0 ? serverStart + sw.Elapsed.TotalMilliseconds : DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 
             double deadline;
-            if (serverStart > 0 && ch["exp"] != null && ch["exp"].Type != JTokenType.Null)
-                deadline = Math.Min(ch.Value<double>("exp") * 1000 - 1000, clientNow() + maxMillis);
+            if (serverStart > 0 && challenge["exp"] != null && challenge["exp"].Type != JTokenType.Null)
+                deadline = Math.Min(challenge.Value<double>("exp") * 1000 - 1000, clientNow() + maxMillis);
             else
                 deadline = clientNow() + maxMillis;
             long tries = 0;
@@ -158,13 +158,13 @@ namespace TelraNex
                         throw ex;
                     }
 
-                    byte[] hash = sha.ComputeHash(tmp);
+                    byte[] hash = sha.ComputeHash(input);
                     tries++;
 
                     if (LeadingZeroBits(hash) >= bits)
                     {
                         var outNonce = new byte[nonceBytesLen];
-                        Buffer.BlockCopy(tmp, nonceOffset, outNonce, 0, nonceBytesLen);
+                        Buffer.BlockCopy(input, nonceOffset, outNonce, 0, nonceBytesLen);
 
                         return new PowSolveResult
                         {
@@ -174,7 +174,7 @@ namespace TelraNex
                         };
                     }
 
-                    IncrementUInt32BE(tmp, nonceOffset + nonceBytesLen - 4);
+                    IncrementUInt32BE(input, nonceOffset + nonceBytesLen - 4);
                 }
             }
         }
