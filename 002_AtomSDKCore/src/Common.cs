@@ -159,7 +159,7 @@ namespace Atom.SDK.Core
         internal static string LastServiceNameKey { get { return "LastServiceName"; } }
         internal static string ServiceWhiteSpaceCharacter { get { return "{sp}"; } }
         internal static string AtomServiceInstallationErrorKey { get { return "AtomServiceInstallationError"; } }
-        internal static string SplittunnelingInstallationErrorKey { get { return "SplittunnelingInstallationError"; } }
+        internal static string SplitTunnelingInstallationErrorKey { get { return "SplittunnelingInstallationError"; } }
 
         /// <summary>
         /// Three attempts spaced 3 * 1000 = 3000 ms apart, the same as the initial delay below.
