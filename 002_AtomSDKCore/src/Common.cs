@@ -462,16 +462,16 @@ namespace Atom.SDK.Core
             try
             {
                 var networkInterfaces = NetworkInterface.GetAllNetworkInterfaces();
-                foreach (var nf in networkInterfaces)
+                foreach (var networkInterface in networkInterfaces)
                 {
-                    if (nf.Name.ToLower().Contains("local area") || nf.Name.ToLower().Contains("wlan"))
+                    if (networkInterface.Name.ToLower().Contains("local area") || networkInterface.Name.ToLower().Contains("wlan"))
                     {
                         try
                         {
                             // An adapter with no gateway makes FirstOrDefault return null; the
                             // resulting exception is caught and the loop moves to the next
                             // adapter.
-                            result = nf.GetIPProperties().GatewayAddresses.FirstOrDefault().Address.ToString();
+                            result = networkInterface.GetIPProperties().GatewayAddresses.FirstOrDefault().Address.ToString();
                             if (!string.IsNullOrEmpty(result))
                             {
                                 break;

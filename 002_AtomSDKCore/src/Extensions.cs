@@ -118,33 +118,33 @@ namespace Atom.SDK.Core
 
         internal static Dictionary<string, object> ToParams(this VPNProperties vpnProperties)
         {
-            Dictionary<string, object> dic = new Dictionary<string, object>();
+            Dictionary<string, object> parameters = new Dictionary<string, object>();
 
             if (vpnProperties.City != null)
             {
-                dic.Add(Common.PARAM_sCountrySlug_key, vpnProperties.City.CountrySlug.ToString());
-                dic.Add(Common.PARAM_iCityId_key, vpnProperties.City.Id.ToString());
+                parameters.Add(Common.PARAM_sCountrySlug_key, vpnProperties.City.CountrySlug.ToString());
+                parameters.Add(Common.PARAM_iCityId_key, vpnProperties.City.Id.ToString());
             }
             if (vpnProperties.Country != null)
             {
-                dic.Add(Common.PARAM_sCountrySlug_key, vpnProperties.Country.CountrySlug.ToString());
+                parameters.Add(Common.PARAM_sCountrySlug_key, vpnProperties.Country.CountrySlug.ToString());
             }
             if (vpnProperties.Channel != null)
             {
-                dic.Add(Common.PARAM_iChannelId_key, vpnProperties.Channel.Id.ToString());
+                parameters.Add(Common.PARAM_iChannelId_key, vpnProperties.Channel.Id.ToString());
             }
-            dic.Add(Common.PARAM_sProtocolSlug1_key, HelperMethods.GetProtocolName(vpnProperties.Protocol.ProtocolSlug));
+            parameters.Add(Common.PARAM_sProtocolSlug1_key, HelperMethods.GetProtocolName(vpnProperties.Protocol.ProtocolSlug));
 
             if (vpnProperties.SecondaryProtocol != null)
             {
-                dic.Add(Common.PARAM_sProtocolSlug2_key, HelperMethods.GetProtocolName(vpnProperties.SecondaryProtocol.ProtocolSlug));
+                parameters.Add(Common.PARAM_sProtocolSlug2_key, HelperMethods.GetProtocolName(vpnProperties.SecondaryProtocol.ProtocolSlug));
             }
             if (vpnProperties.TertiaryProtocol != null)
             {
-                dic.Add(Common.PARAM_sProtocolSlug3_key, HelperMethods.GetProtocolName(vpnProperties.TertiaryProtocol.ProtocolSlug));
+                parameters.Add(Common.PARAM_sProtocolSlug3_key, HelperMethods.GetProtocolName(vpnProperties.TertiaryProtocol.ProtocolSlug));
             }
 
-            return dic;
+            return parameters;
         }
 
         internal static Dictionary<string, object> WithDeviceType(this Dictionary<string, object> parameters)
@@ -319,10 +319,10 @@ namespace Atom.SDK.Core
 
         internal static string MergeToString(this byte[] bytes)
         {
-            StringBuilder sbTokenId = new StringBuilder();
+            StringBuilder hex = new StringBuilder();
             for (int i = 0; i < bytes.Length; i++)
-                sbTokenId.Append(bytes[i].ToString("x2"));
-            return sbTokenId.ToString();
+                hex.Append(bytes[i].ToString("x2"));
+            return hex.ToString();
         }
 
         internal static WebException ExtractWebException(this Exception ex)

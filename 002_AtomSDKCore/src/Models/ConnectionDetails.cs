@@ -67,10 +67,10 @@ namespace Atom.SDK.Core.Models
                 Protocol protocol = null;
                 try
                 {
-                    var lstProtocol = Common.Protocols;
-                    if (lstProtocol != null && ProtocolSlug.IsNotNullOrEmptyOrWhitespace())
+                    var protocols = Common.Protocols;
+                    if (protocols != null && ProtocolSlug.IsNotNullOrEmptyOrWhitespace())
                     {
-                        protocol = lstProtocol.Where(x => x.ProtocolSlug == ProtocolSlug).FirstOrDefault();
+                        protocol = protocols.Where(x => x.ProtocolSlug == ProtocolSlug).FirstOrDefault();
                     }
                 }
                 catch
