@@ -105,55 +105,55 @@ namespace TelraNex
 			CancellationTokenSource cts = null;
 			try
 			{
-					var googleAuth = new GoogleAuthManager();
-					cts = new CancellationTokenSource(TimeSpan.FromMinutes(5));
+				var googleAuth = new GoogleAuthManager();
+				cts = new CancellationTokenSource(TimeSpan.FromMinutes(5));
 
-					var waitTask = googleAuth.WaitForAuthCodeAsync(cts.Token);
+				var waitTask = googleAuth.WaitForAuthCodeAsync(cts.Token);
 
-					googleAuth.OpenBrowser();
+				googleAuth.OpenBrowser();
 
-					var ssoCode = await waitTask;
-					
-					if (string.IsNullOrWhiteSpace(ssoCode))
+				var ssoCode = await waitTask;
+				
+				if (string.IsNullOrWhiteSpace(ssoCode))
+				{
+					SendGoogleError("Google login failed or timed out.");
+					return;
+				}
+
+				BringAppToFront();
+
+				var api = new TelraNexApi();
+
+				await api.GoogleLoginAsync(
+					ssoCode,
+					googleAuth.GoogleBackendRedirectUri
+				);
+
+				if (string.IsNullOrWhiteSpace(api.AccessToken) ||
+					string.IsNullOrWhiteSpace(api.RefreshToken))
+				{
+					SendGoogleError("Google login failed. Please try again.");
+					return;
+				}
+
+				SendGoogleSuccess();
+				await Task.Delay(600);
+
+				Application.Current.Dispatcher.Invoke(() =>
+				{
+					if (!(Application.Current is App app))
 					{
-						SendGoogleError("Google login failed or timed out.");
+						SendGoogleError("Application error.");
 						return;
 					}
 
-					BringAppToFront();
-
-					var api = new TelraNexApi();
-
-					await api.GoogleLoginAsync(
-						ssoCode,
-						googleAuth.GoogleBackendRedirectUri
-					);
-
-					if (string.IsNullOrWhiteSpace(api.AccessToken) ||
-						string.IsNullOrWhiteSpace(api.RefreshToken))
-					{
-						SendGoogleError("Google login failed. Please try again.");
-						return;
-					}
-
-					SendGoogleSuccess();
-					await Task.Delay(600);
-
-					Application.Current.Dispatcher.Invoke(() =>
-					{
-						if (!(Application.Current is App app))
-						{
-							SendGoogleError("Application error.");
-							return;
-						}
-
-						app.LoginSuccess(api.AccessToken, api.RefreshToken);
-					});
+					app.LoginSuccess(api.AccessToken, api.RefreshToken);
+				});
 			}
 			catch (TelraNexApiException ex)
 			{
 				SendGoogleError(
-					TelraNex.TelraNexApi.Msg(ex.ApiError)
+					TelraNexApi.Msg(ex.ApiError)
 				);
 			}
 			catch (Exception ex)
