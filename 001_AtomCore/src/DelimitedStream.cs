@@ -135,10 +135,10 @@ namespace Atom.Core
             // nothing in the base version
         }
 
-        protected virtual object[] ApplyCustomFilter(object[] tabLine)
+        protected virtual object[] ApplyCustomFilter(object[] line)
         {
             // do nothing
-            return tabLine;
+            return line;
         }
 
         protected virtual StreamReader OpenStreamReader()
